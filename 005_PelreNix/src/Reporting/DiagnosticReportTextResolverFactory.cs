@@ -1,0 +1,12 @@
+/*
+ * Builds a resolver for the requested report language.
+ */
+namespace PelreNix.Reporting;
+
+internal static class DiagnosticReportTextResolverFactory
+{
+    public static IDiagnosticReportTextResolver Create(ReportLanguage language)
+    {
+        return new DiagnosticReportTextResolver(language);
+    }
+}
