@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PelreNix
+{
+    public partial class App : Application
+    {
+    }
+}
