@@ -75,7 +75,7 @@ public static class MemoryInventoryCollector
                         voltageMv);
                 }
 
-                var formFactor = MemoryWmiDecoder.DecodeFormFactor(formFactorCode, memoryType, hasDeviceLocator: true);
+                var formFactor = MemoryWmiDecoder.DecodeFormFactor(formFactorCode, memoryType, inspectorStyle: true);
                 // An LPDDR module with no decoded form factor gets a provisional onboard label
                 // instead of the placeholder.
                 if (formFactor == "未取得" && memoryType.StartsWith("LPDDR", StringComparison.OrdinalIgnoreCase))
@@ -155,7 +155,7 @@ public static class MemoryInventoryCollector
         // give 2; an unknown count of 0 gives 0.
         var slotFree = physicalArrayDevices > 0 ? Math.Max(0, physicalArrayDevices - slotUsed) : 0;
         var aggregatedSpec = BuildAggregatedSpec(slots);
-        var formFactor = slots.FirstOrDefault()?.FormFactor ?? "未取得";
+        var firstFormFactor = slots.FirstOrDefault()?.FormFactor ?? "未取得";
         var channelLayoutOnboard = MemoryLayoutRules.IsOnboardChannelSplitLayout(slots);
         var channelMode = MemoryLayoutRules.ResolveRamChannelLabel(slotUsed, channelLayoutOnboard);
 
@@ -165,7 +165,7 @@ public static class MemoryInventoryCollector
             WindowsRecognizedBytes = windowsBytes,
             SpdDeclaredBytes = spdDeclaredBytes,
             AggregatedSpec = aggregatedSpec,
-            FormFactor = formFactor,
+            FormFactor = firstFormFactor,
             ChannelMode = channelMode,
             SlotTotal = onboardMemory ? 0 : physicalArrayDevices,
             SlotUsed = onboardMemory ? 0 : slotUsed,

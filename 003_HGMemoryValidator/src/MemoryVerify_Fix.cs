@@ -2,6 +2,8 @@ using System.Collections.Generic;
 
 namespace HG_Memory_Validator
 {
+// Older copies of the PipModels.cs classes (built from PipModels.cs); only MemoryValidationSummary below is built here.
+#if HGMV_OLD_MODELS
     // ================================================================
     // スロット単位のメモリ情報（ファームウェア報告）
     // ================================================================
@@ -99,6 +101,7 @@ namespace HG_Memory_Validator
         public int       FailCount { get; set; }
     }
 
+#endif
     // ================================================================
     // 検証結果サマリー
     // ================================================================

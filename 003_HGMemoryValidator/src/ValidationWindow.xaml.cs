@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using CALRIVAN.MemoryDiagnostics;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -18,7 +19,7 @@ namespace HG_Memory_Validator
         private readonly MemoryPreDiag _preDiag;
         private readonly MemoryTestMode _mode;
         private readonly string _inspectorMemType;
-        private readonly HGMVHandoff? _handoff;
+        private readonly MemoryHandoffPayload? _handoff;
         private CancellationTokenSource _cts = new CancellationTokenSource();
         private List<MemoryCellResult> _cellResults = new List<MemoryCellResult>();
         private ObservableCollection<CellViewModel> _cellVMs = new ObservableCollection<CellViewModel>();
@@ -27,7 +28,7 @@ namespace HG_Memory_Validator
         private System.Windows.Threading.DispatcherTimer _timer = new System.Windows.Threading.DispatcherTimer();
         private int _passCount;
 
-        public ValidationWindow(MemoryPreDiag preDiag, MemoryTestMode mode, string inspectorMemType, HGMVHandoff? handoff = null)
+        public ValidationWindow(MemoryPreDiag preDiag, MemoryTestMode mode, string inspectorMemType, MemoryHandoffPayload? handoff = null)
         {
             InitializeComponent();
             _preDiag = preDiag;

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using CALRIVAN.MemoryDiagnostics;
+using HG_Memory_Validator;
+using Xunit;
+
+namespace PelreNix.Tests.Part003;
+
+public class MemoryValidatorTests
+{
+    [Fact]
+    public void HandoffLoader_ReadsV2PayloadAndRejectsMissingFile()
+    {
+        var path = Path.GetTempFileName();
+        try
+        {
+            var payload = MemoryHandoffPayload.FromInventory(new MemoryInventorySnapshot
+            {
+                AggregatedSpec = "DDR4-3200",
+                Slots = [new MemorySlotSnapshot { MemoryType = "DDR4", ConfiguredSpeedMts = 3200, CapacityBytes = 8L << 30 }]
+            });
+            File.WriteAllText(path, JsonSerializer.Serialize(payload));
+
+            var loaded = MemoryHandoffLoader.TryLoad(path, out var error);
+
+            Assert.Null(error);
+            Assert.NotNull(loaded);
+            Assert.Equal(2, loaded!.SchemaVersion);
+            Assert.Single(loaded.Inventory.Slots);
+            Assert.Null(MemoryHandoffLoader.TryLoad(path + ".none", out error));
+            Assert.NotNull(error);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void ReportGenerator_ShowsFailSummaryForFailedCells()
+    {
+        var preDiag = new MemoryPreDiag();
+        var summary = new MemoryValidationSummary { TotalCells = 2, PassCells = 1, FailCells = 1 };
+        var cells = new List<MemoryCellResult>
+        {
+            new() { CellIndex = 0, State = CellState.Pass, PassCount = 1 },
+            new() { CellIndex = 1, State = CellState.Fail, FailCount = 1 },
+        };
+
+        var html = MemoryReportGenerator.Generate(preDiag, summary, cells, "クイックチェック");
+
+        Assert.Contains("参考：照合で確認したい項目があります", html);
+        Assert.DoesNotContain("照合上、大きなずれは見つかりませんでした", html);
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using HG_Drive_Validator;
+using Xunit;
+
+namespace PelreNix.Tests.Part004;
+
+public class DriveValidatorTests
+{
+    [Fact]
+    public async Task QuickSpotCheck_WritesAndReadsBackProbesInTempFolder_AndCleansUp()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "hgdv_test_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+        try
+        {
+            var drive = new DriveCandidate { DriveLetter = "T", DriveRoot = root };
+            var validator = new DriveValidator();
+
+            var results = await validator.RunSpotCheckAsync(drive, SpotCheckMode.Quick, CancellationToken.None);
+
+            Assert.Equal(1000, results.Count);
+            Assert.All(results, r => Assert.Equal(CellState.Pass, r.State));
+            Assert.Empty(Directory.GetFileSystemEntries(root));
+
+            var summary = validator.BuildSummary(drive, results, null);
+            Assert.Equal(1000, summary.SpotPass);
+            Assert.False(summary.SpotFraud);
+            Assert.False(summary.SpotRecheckSuggested);
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    private static List<SpotResult> Spots(int fails) =>
+        Enumerable.Range(0, 1000)
+            .Select(i => new SpotResult { CellIndex = i, State = i < fails ? CellState.Fail : CellState.Pass })
+            .ToList();
+
+    [Fact]
+    public void OneSpotFail_SuggestsRecheck_TwoMakeItAMismatch()
+    {
+        var drive = new DriveCandidate { DriveRoot = Path.GetTempPath(), TotalBytes = 500_107_862_016 };
+        var validator = new DriveValidator();
+
+        var one = validator.BuildSummary(drive, Spots(1), null);
+        Assert.True(one.SpotRecheckSuggested);
+        Assert.False(one.AnyFraud);
+        // The line the result window and its HTML report show for this case.
+        Assert.StartsWith("1000か所中999か所は正常です。1か所の再確認が必要",
+            DriveValidator.BuildSpotRecheckBannerLine(one.SpotFail, one.SpotPass, one.SpotPass + one.SpotFail));
+
+        var two = validator.BuildSummary(drive, Spots(2), null);
+        Assert.True(two.SpotFraud);
+        Assert.True(two.AnySeriousFraud);
+    }
+
+    [Fact]
+    public void BadFullScanBlock_MarksFullScanMismatch()
+    {
+        var drive = new DriveCandidate { DriveRoot = Path.GetTempPath(), TotalBytes = 500_107_862_016 };
+        var blocks = Enumerable.Range(0, 10)
+            .Select(i => new BlockResult { BlockIndex = i, State = i == 3 ? CellState.Fail : CellState.Pass })
+            .ToList();
+
+        var summary = new DriveValidator().BuildSummary(drive, new List<SpotResult>(), blocks, true);
+
+        Assert.True(summary.FullScanFraud);
+        Assert.True(summary.AnySeriousFraud);
+        Assert.Equal(2, summary.FullScanTestedGB);
+        Assert.False(summary.RecommendFullScan);
+    }
+}
