@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Management;
 using System.Runtime.Intrinsics.X86;
 using System.Text;
@@ -45,7 +46,7 @@ public class CpuValidator
         // query wins when it returns a name.
         if (string.IsNullOrEmpty(wmiGpu.Name) && !string.IsNullOrEmpty(wmiIGpu))
         {
-            wmiGpu.Name = wmiIGpu;
+            wmiGpu = wmiGpu with { Name = wmiIGpu };
         }
         else if (!string.IsNullOrEmpty(wmiGpu.Name))
         {

@@ -6,7 +6,7 @@
  * flags into short texts. The SMART helpers parse text counters from SystemInfo and compare read
  * speed, write volume and power-cycle rate with fixed thresholds.
  */
-using CALRIVAN.MemoryDiagnostics.Diagnostics;
+using CALRIVAN.MemoryDiagnostics;
 using PelreNix.Assessment;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
-using CALRIVAN.MemoryDiagnostics.Diagnostics;
+using CALRIVAN.MemoryDiagnostics;
 using PelreNix.Assessment;
 using PelreNix.FleaMarket;
 

@@ -12,8 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using PelreNix.Core;
-using PelreNix.Localization.DiagnosticHtml;
 using PelreNix.Models;
 
 

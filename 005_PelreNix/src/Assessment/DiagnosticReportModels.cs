@@ -9,6 +9,7 @@
  * agree and yields the diagnosis time, and MapHardwareSections turns the stored strings into
  * category sections.
  */
+using PelreNix.Contracts;
 using System.Collections.Generic;
 using System.Globalization;
 

@@ -5,7 +5,7 @@
  * the exception, because its default of false means the disk temperature is not known.
  */
 using PelreNix.Contracts;
-using PelreNix.MemoryDiagnostics;
+using CALRIVAN.MemoryDiagnostics;
 
 namespace PelreNix.Assessment;
 

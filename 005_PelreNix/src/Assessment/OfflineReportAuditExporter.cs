@@ -6,6 +6,8 @@
  * presenter headline and resolved language beside them. One fixed timestamp feeds both the request
  * and the model, so repeated runs carry the same generation time.
  */
+using System.IO;
+
 namespace PelreNix.Assessment;
 
 internal static class OfflineReportAuditExporter

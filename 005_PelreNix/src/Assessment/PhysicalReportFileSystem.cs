@@ -3,6 +3,8 @@
  * MoveNoOverwrite both refuse to replace an existing file. That lets a caller write a new path and
  * then move it into place without overwriting anything already there.
  */
+using System.IO;
+
 namespace PelreNix.Assessment;
 
 /// <summary>

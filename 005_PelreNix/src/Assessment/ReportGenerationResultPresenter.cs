@@ -5,6 +5,8 @@
  * failed file's reason are chosen from file error codes. PDF render errors also get a trimmed
  * detail block appended.
  */
+using System.IO;
+
 namespace PelreNix.Assessment;
 
 /// <summary>

@@ -5,6 +5,8 @@
  * failure results instead of dropping the candidate, so later stages can report why it was
  * unusable.
  */
+using System.IO;
+
 namespace PelreNix.Assessment;
 
 /// <summary>

@@ -5,6 +5,7 @@
  * carry exactly one of the V2 document or the legacy view and a null error code. Failure results
  * carry neither payload and always have a non-null error code.
  */
+using PelreNix.Contracts;
 using System;
 
 namespace PelreNix.Assessment;

@@ -6,7 +6,6 @@
  * log only their status code. An unevaluated session returns before any disk access. A failed ID
  * allocation or a failed creation returns before the save step.
  */
-using PelreNix.Sos;
 using System.IO;
 using System.Linq;
 
@@ -19,7 +18,7 @@ namespace PelreNix.Assessment;
 public sealed class SnapshotV2LivePipelineRequest
 {
     public required DiagnosticSession Session { get; init; }
-    public required HardwareMonitor.SystemInfo SystemInfo { get; init; }
+    public required PelreNix.SystemInfo SystemInfo { get; init; }
     /// <summary>
     /// Evaluation and Profile are optional and are passed only to the legacy compatibility
     /// computation.
@@ -237,7 +236,7 @@ public sealed class SnapshotV2LivePipeline
     /// comparison data.
     /// </summary>
     private static SnapshotV2ComparisonData? MapComparisonData(
-        HardwareMonitor.SystemInfo info,
+        PelreNix.SystemInfo info,
         DateTimeOffset capturedAt)
     {
         var data = SnapshotV2ComparisonDataMapper.Map(
@@ -254,12 +253,12 @@ public sealed class SnapshotV2LivePipeline
     /// or "Good". This keeps the factory's compatibility consistency check satisfied.
     /// </summary>
     private static SnapshotV2Compatibility BuildCompatibility(
-        HardwareMonitor.SystemInfo info,
+        PelreNix.SystemInfo info,
         RulePackEvaluation? evaluation,
         DiagnosticProfile? profile)
     {
         var legacyCategoryStatus = DiagnosticSnapshot.DiagnosticStatusHelper.Compute(info, evaluation, profile);
-        var legacyHealthStatus = HardwareMonitor.HardwareStatusReasonHelper.HasHardwareConcerns(info, evaluation, profile)
+        var legacyHealthStatus = PelreNix.HardwareStatusReasonHelper.HasHardwareConcerns(info, evaluation, profile)
             ? "ReviewRecommended"
             : "Good";
 

@@ -7,6 +7,7 @@
  * and FormatDelta turn each accepted row into display strings, and a final file-system check warns
  * when the referenced previous snapshot is gone.
  */
+using System.IO;
 using System.Globalization;
 
 namespace PelreNix.Assessment;

@@ -1,5 +1,6 @@
 /*
- * Battery confidence levels and source kinds, whose defaults are Unavailable and None.
+ * Battery confidence levels and source kinds, whose defaults are Unavailable and None, and one
+ * battery reading as a source returns it.
  */
 namespace PelreNix.Battery;
 
@@ -19,4 +20,12 @@ public enum BatterySourceKind
     PowerCfg,
     DeviceIo,
     Merged,
+}
+
+public sealed class BatterySample
+{
+    public BatterySourceKind Source { get; init; }
+    public double DesignCapacityMwh { get; init; }
+    public double FullChargeCapacityMwh { get; init; }
+    public int? CycleCount { get; init; }
 }

@@ -2,6 +2,8 @@
  * Implements the comparison-data check interface by passing the document and both out values
  * unchanged to the static SnapshotComparisonDataEvaluator, so the two always agree.
  */
+using PelreNix.Assessment;
+
 namespace PelreNix.Contracts;
 
 /// <summary>

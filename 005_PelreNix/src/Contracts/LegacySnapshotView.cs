@@ -2,6 +2,8 @@
  * Holds display fields for a version-one snapshot; AssessmentKind defaults to LegacyV1, the
  * strings default to empty, and OriginalSchemaVersion stays null unless set.
  */
+using PelreNix.Assessment;
+
 namespace PelreNix.Contracts;
 
 /// <summary>

@@ -9,6 +9,8 @@ using System.Collections.Frozen;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
+using PelreNix.Assessment;
+
 namespace PelreNix.Reporting;
 
 public sealed partial class DiagnosticReportTextResolver

@@ -6,6 +6,8 @@
 using System.Collections.Frozen;
 using System.Globalization;
 
+using PelreNix.Assessment;
+
 namespace PelreNix.Reporting;
 
 public sealed partial class DiagnosticReportTextResolver : IDiagnosticReportTextResolver

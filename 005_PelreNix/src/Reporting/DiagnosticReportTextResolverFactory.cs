@@ -1,6 +1,8 @@
 /*
  * Builds a resolver for the requested report language.
  */
+using PelreNix.Assessment;
+
 namespace PelreNix.Reporting;
 
 internal static class DiagnosticReportTextResolverFactory

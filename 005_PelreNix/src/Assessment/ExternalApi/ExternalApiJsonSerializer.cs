@@ -7,6 +7,7 @@
  * written as explicit JSON null. SerializeToString wraps the byte output for callers that need
  * text.
  */
+using System.IO;
 using System.Text;
 using System.Text.Json;
 

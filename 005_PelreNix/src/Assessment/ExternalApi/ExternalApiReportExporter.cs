@@ -2,6 +2,8 @@
  * Builds the external API JSON for a diagnostic report and checks it at each stage before handing
  * it out.
  */
+using System.IO;
+
 namespace PelreNix.Assessment.ExternalApi;
 
 /// <summary>

@@ -9,7 +9,6 @@
  */
 using System.Text.RegularExpressions;
 
-using PelreNix.Snapshot;
 
 namespace PelreNix.Assessment.ExternalApi;
 
