@@ -698,9 +698,16 @@ namespace HG_Drive_Validator
 
                 long[] offsets = GenerateRandomOffsets(rng, bandMaxSpan, pointCount);
                 // Rounds each offset down to a 4096-byte boundary so every probe covers exactly
-                // one whole block and probes never straddle blocks.
+                // one whole block and probes never straddle blocks. An offset whose block another
+                // probe already took is drawn again, since the later write would overwrite that
+                // probe's data before verification (while the band still has a free block).
+                var takenBlocks = new HashSet<long>();
                 for (int i = 0; i < offsets.Length; i++)
+                {
                     offsets[i] = (offsets[i] / blockAlign) * blockAlign;
+                    while (!takenBlocks.Add(offsets[i]) && takenBlocks.Count < bandMaxSpan / blockAlign)
+                        offsets[i] = (GenerateRandomOffsets(rng, bandMaxSpan, 1)[0] / blockAlign) * blockAlign;
+                }
 
                 using (var fs = new FileStream(probePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None,
                     chunkSize, FileOptions.WriteThrough | FileOptions.Asynchronous))
