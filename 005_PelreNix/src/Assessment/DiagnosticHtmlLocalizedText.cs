@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using PelreNix.Models;
 
 namespace PelreNix.Assessment;
 

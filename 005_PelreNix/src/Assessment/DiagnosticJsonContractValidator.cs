@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using PelreNix.Models;
 
 
 namespace PelreNix.Assessment;

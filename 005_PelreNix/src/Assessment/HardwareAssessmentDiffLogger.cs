@@ -14,7 +14,6 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using PelreNix.Models;
 
 namespace PelreNix.Assessment;
 

@@ -8,8 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PelreNix.Models;
-using PelreNix.Services;
 
 namespace PelreNix.Assessment;
 

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelreNix;
-using PelreNix.Models;
 
 /// <summary>
 /// Hardware-scoped category filter for hardware assessment (Step 46-1).

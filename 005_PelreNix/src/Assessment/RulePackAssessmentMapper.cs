@@ -6,7 +6,6 @@
  * single representative, so the output order and content depend on the data and not on the input
  * order.
  */
-using Hardware_Guide_for_PC;
 
 namespace PelreNix.Assessment;
 

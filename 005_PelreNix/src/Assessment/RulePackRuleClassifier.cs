@@ -6,7 +6,6 @@
  * contains the field alongside other fields. Field names are compared trimmed and
  * case-insensitively, and a null or empty condition list answers false to every test.
  */
-using Hardware_Guide_for_PC;
 
 namespace PelreNix.Assessment;
 

@@ -4,7 +4,6 @@
  * a comparison entry. TryRunSnapshotV2LivePipeline then passes that session to the snapshot
  * pipeline at most once per instance and exposes the pipeline's result.
  */
-using Hardware_Guide_for_PC;
 
 namespace PelreNix.Assessment;
 
