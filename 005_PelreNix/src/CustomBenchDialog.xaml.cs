@@ -21,17 +21,10 @@ namespace PelreNix
 
         private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (!int.TryParse(TxtSsdSize.Text, out var ssdSize) || ssdSize <= 0
-                || !int.TryParse(TxtSsdRuns.Text, out var ssdRuns) || ssdRuns <= 0
-                || !int.TryParse(TxtRamSize.Text, out var ramSize) || ramSize <= 0)
-            {
-                MessageBox.Show(this, "正の整数を入力してください。", Title);
-                return;
-            }
-
-            SsdSizeMiB = ssdSize;
-            SsdRuns = ssdRuns;
-            RamSizeMiB = ramSize;
+            // A value that does not parse keeps the default shown in the box.
+            if (int.TryParse(TxtSsdSize.Text, out var ssdSize)) SsdSizeMiB = ssdSize;
+            if (int.TryParse(TxtSsdRuns.Text, out var ssdRuns)) SsdRuns = ssdRuns;
+            if (int.TryParse(TxtRamSize.Text, out var ramSize)) RamSizeMiB = ramSize;
             IncludeRealWrite = ChkRealWrite.IsChecked == true;
             Confirmed = true;
             DialogResult = true;
