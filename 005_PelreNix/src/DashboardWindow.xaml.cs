@@ -227,7 +227,7 @@ namespace PelreNix
 
             // This badge sits inside RuleResultsPanel, so it can only be seen once the rule
             // section has made that panel visible.
-            if (_profile != null && _profile.DetectedPcType != PcType.Unknown)
+            if (_profile != null && _profile.DetectedPcType != PcType.None)
             {
                 PcTypeBadgeDash.Visibility = Visibility.Visible;
                 TxtPcTypeDash.Text = _profile.PcTypeDisplay;

@@ -3,6 +3,8 @@
  * a scan, writes the NVMe and memory results into the snapshot fields (with upgrade advice), and
  * rebuilds the typed results from those fields when a stored snapshot is shown again.
  */
+using System.IO;
+
 namespace PelreNix;
 
 public static class OfficialSpecFetchHelper

@@ -1,6 +1,6 @@
 /*
- * Rebuilds a profile's enabled pack list: the standard pack first, then, only in the Balanced,
- * Gaming, StoreCheckout and Used modes, one pack for each of the six checked flags set in the
+ * Rebuilds a profile's enabled pack list: the standard pack first, then, in every mode but Quick
+ * and Custom, one pack for each of the six checked flags set in the
  * detected machine kind.
  */
 namespace PelreNix;
@@ -33,8 +33,8 @@ internal static class RulePackSelectionPolicy
     }
 
     public static bool UsesPcTypeSpecificPacks(DiagnosticMode mode) => mode is
-        DiagnosticMode.Balanced or
-        DiagnosticMode.Gaming or
-        DiagnosticMode.StoreCheckout or
-        DiagnosticMode.Used;
+        DiagnosticMode.Auto or
+        DiagnosticMode.Standard or
+        DiagnosticMode.Detailed or
+        DiagnosticMode.Review;
 }

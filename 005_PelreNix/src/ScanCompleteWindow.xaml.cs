@@ -322,13 +322,13 @@ public partial class ScanCompleteWindow : Window
 
     private void ApplyHardwareAssessmentUi()
     {
-        // Passes null for the detail-text and checklist targets, which this window does not
-        // declare; only the count and status text blocks are handed over.
-        Assessment.HardwareAssessmentWindowHelper.ApplyCompactHardwareUi(
-            TxtHwDetails: null,
-            HardwareCheckList: null,
-            TxtHwStatusCounts: TxtHwStatusCounts,
-            TxtHwStatus: TxtHwStatus,
+        // Passes null for the badge targets, which this window does not declare; only the count
+        // and status text blocks are handed over.
+        HardwareAssessmentWindowHelper.ApplyCompactHardwareUi(
+            badge: null,
+            badgeLabel: null,
+            countsLine: TxtHwStatusCounts,
+            categoryLine: TxtHwStatus,
             context: _assessmentContext,
             info: _info,
             eval: _eval,
@@ -454,9 +454,9 @@ public partial class ScanCompleteWindow : Window
         try
         {
             _isExporting = true;
-            // The flag is cleared only through onFailed or an exception thrown synchronously here.
+            // The flag is cleared only through onExportFinished or an exception thrown synchronously here.
             ReportExportHelper.ExportLive(
-                _info, _assessmentContext, owner: this, onFailed: () => _isExporting = false);
+                _info, _assessmentContext, owner: this, onExportFinished: () => _isExporting = false);
         }
         catch (Exception)
         {
@@ -474,7 +474,7 @@ public partial class ScanCompleteWindow : Window
             // Unlike the report export, this one also receives the evaluation and the profile.
             FleaMarketExportHelper.ExportLive(
                 _info, _assessmentContext, _eval, _profile, owner: this,
-                onFailed: () => _isExporting = false);
+                onExportFinished: () => _isExporting = false);
         }
         catch (Exception)
         {

@@ -2424,7 +2424,7 @@ namespace PelreNix
                     info.RamFormFactor = "オンボード（はんだ付け）";
                     info.RamMaxCapacity = "増設不可（オンボード）";
                     if (info.MemorySlots.Count >= 2)
-                        info.RamChannel = MemoryLayoutHelper.ResolveRamChannelLabel(info.MemorySlots.Count, onboardDevice: true);
+                        info.RamChannel = MemoryLayoutHelper.ResolveRamChannelLabel(info.MemorySlots.Count, isOnboardChannelSplit: true);
 
                     foreach (var s in info.MemorySlots)
                     {
@@ -3439,8 +3439,8 @@ namespace PelreNix
 
         private void GetBenchmarkInfo(SystemInfo info, BenchmarkLevel level)
         {
-            // Off writes the skip label into every benchmark field and measures nothing.
-            if (level == BenchmarkLevel.Off)
+            // Skip writes the skip label into every benchmark field and measures nothing.
+            if (level == BenchmarkLevel.Skip)
             {
                 info.BenchDiskRead = info.BenchDiskWrite = "スキップ";
                 info.BenchDiskWriteCache = info.BenchDiskWriteReal = "スキップ";

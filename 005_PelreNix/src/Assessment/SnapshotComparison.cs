@@ -55,6 +55,7 @@ public enum SnapshotComparisonStatus
 {
     NotEvaluated,
     Success,
+    DataUnavailable,
     NoComparableFields,
     DriveChanged,
     InvalidCurrentData,

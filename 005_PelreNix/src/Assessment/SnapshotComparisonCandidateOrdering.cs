@@ -75,14 +75,14 @@ internal static class SnapshotComparisonCandidateOrdering
                 readResult = SnapshotReadResult.Failure(
                     SnapshotReadStatus.AccessDenied,
                     candidatePath,
-                    detailCode: "AccessDenied");
+                    errorCode: "AccessDenied");
             }
             catch (IOException)
             {
                 readResult = SnapshotReadResult.Failure(
                     SnapshotReadStatus.Corrupt,
                     candidatePath,
-                    detailCode: "ReadFailure");
+                    errorCode: "ReadFailure");
             }
 
             candidates.Add(new OrderedCandidate

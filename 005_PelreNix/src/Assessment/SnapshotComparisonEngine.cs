@@ -312,9 +312,9 @@ public sealed class SnapshotComparisonEngine
         comparisons.Add(new SnapshotFieldComparison(
             SnapshotComparableFieldKind.SystemDriveIdentity,
             status,
-            PreviousText: previousId,
-            CurrentText: currentId,
-            Anomaly: anomaly));
+            previousIdentity: previousId,
+            currentIdentity: currentId,
+            anomalyReason: anomaly));
     }
 
     /// <summary>
@@ -463,10 +463,10 @@ public sealed class SnapshotComparisonEngine
         comparisons.Add(new SnapshotFieldComparison(
             SnapshotComparableFieldKind.SmartPercentageUsed,
             status,
-            PreviousInt: previousValid ? previous : null,
-            CurrentInt: currentValid ? current : null,
-            NumericDelta: delta,
-            Anomaly: anomaly));
+            previousPercentage: previousValid ? previous : null,
+            currentPercentage: currentValid ? current : null,
+            percentageDelta: delta,
+            anomalyReason: anomaly));
     }
 
     /// <summary>

@@ -9,6 +9,7 @@
  * constructor and are shared by every call.
  */
 using System.IO;
+using PelreNix.Contracts;
 
 namespace PelreNix.Assessment;
 
@@ -203,8 +204,8 @@ public sealed class SnapshotComparisonSelector
             }
 
             if (reason is SnapshotCandidateRejectionReason.IdentityVersionMismatch
-                or SnapshotCandidateRejectionReason.IdentityMismatch
-                or SnapshotCandidateRejectionReason.InsufficientIdentityConfidence)
+                or SnapshotCandidateRejectionReason.DifferentIdentity
+                or SnapshotCandidateRejectionReason.IdentityConfidenceTooLow)
             {
                 foundMismatch = true;
             }

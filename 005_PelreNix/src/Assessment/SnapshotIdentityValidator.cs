@@ -43,9 +43,9 @@ internal static class SnapshotIdentityValidator
             return true;
         }
 
-        // Relies on the enum's declared order: values from None up to, but not including, Partial
+        // Relies on the enum's declared order: values from None up to, but not including, Low
         // are rejected here before the hash is examined.
-        if (identity.IdentityConfidence is >= IdentityConfidence.None and < IdentityConfidence.Partial)
+        if (identity.IdentityConfidence is >= IdentityConfidence.None and < IdentityConfidence.Low)
         {
             errorCode = "InvalidIdentityConfidence";
             return false;
@@ -66,9 +66,9 @@ internal static class SnapshotIdentityValidator
         }
 
         // Rejects any remaining value that is not one of the three accepted levels.
-        if (identity.IdentityConfidence is not (IdentityConfidence.Partial
-            or IdentityConfidence.Strong
-            or IdentityConfidence.Verified))
+        if (identity.IdentityConfidence is not (IdentityConfidence.Low
+            or IdentityConfidence.Medium
+            or IdentityConfidence.High))
         {
             errorCode = "InvalidIdentityConfidence";
             return false;

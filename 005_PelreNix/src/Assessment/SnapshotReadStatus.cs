@@ -10,6 +10,7 @@ public enum SnapshotReadStatus
     NotEvaluated,
     SuccessV2,
     SuccessLegacyV1,
+    SuccessLegacyV0,
     NotFound,
     Corrupt,
     UnsupportedSchema,

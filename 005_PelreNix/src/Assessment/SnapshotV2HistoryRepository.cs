@@ -18,6 +18,7 @@ public enum SnapshotV2SaveStatus
 {
     NotEvaluated,
     Success,
+    TemporaryFileCleanupFailedAfterSuccess,
     InvalidDocument,
     InvalidDestination,
     DestinationDirectoryUnavailable,

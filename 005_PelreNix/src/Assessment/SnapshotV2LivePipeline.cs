@@ -257,7 +257,7 @@ public sealed class SnapshotV2LivePipeline
         RulePackEvaluation? evaluation,
         DiagnosticProfile? profile)
     {
-        var legacyCategoryStatus = DiagnosticSnapshot.DiagnosticStatusHelper.Compute(info, evaluation, profile);
+        var legacyCategoryStatus = PelreNix.DiagnosticStatusHelper.Compute(info, evaluation, profile);
         var legacyHealthStatus = PelreNix.HardwareStatusReasonHelper.HasHardwareConcerns(info, evaluation, profile)
             ? "ReviewRecommended"
             : "Good";

@@ -119,7 +119,7 @@ internal static class SnapshotV2StoredComparisonRestore
                 stored.PreviousSnapshotId,
                 stored.PreviousSavedAt,
                 rows,
-                StoredComparisonSectionValid: true),
+                storedComparisonSectionValid: true),
             Warnings = warnings,
         };
     }
@@ -132,10 +132,10 @@ internal static class SnapshotV2StoredComparisonRestore
             metadata.ComparisonState,
             metadata.ComparisonDetailCode,
             evaluatedAt,
-            PreviousSnapshotId: null,
-            PreviousSavedAt: null,
-            Rows: Array.Empty<DiagnosticComparisonRow>(),
-            StoredComparisonSectionValid: storedComparisonSectionValid);
+            previousSnapshotId: null,
+            previousSavedAt: null,
+            rows: Array.Empty<DiagnosticComparisonRow>(),
+            storedComparisonSectionValid: storedComparisonSectionValid);
 
     /// <summary>
     /// Returns true only when a directory is known and no file named after the id exists beside the
@@ -187,4 +187,11 @@ internal static class SnapshotV2StoredComparisonRestore
                 : row.Status == SnapshotFieldComparisonStatus.Unchanged
                     ? "0"
                     : null;
+}
+
+internal sealed class SnapshotV2StoredComparisonRestoreResult
+{
+    public required DiagnosticComparisonSection Section { get; init; }
+
+    public required IReadOnlyList<DiagnosticOutputWarning> Warnings { get; init; }
 }

@@ -92,7 +92,7 @@ internal static class FleaMarketListingFormatter
         if (FleaMarketLicenseFormatter.TryGetBlockReason(info, out reason))
             return true;
 
-        if (SmartStateMapper.Map(info).health == SmartCriticalAssessment.AvailableWithWarning)
+        if (SmartStateMapper.Map(info).Critical == SmartCriticalAssessment.AvailableWithWarning)
         {
             reason = "SSDのSMART情報に重大な警告が検出されたため、出品用画像は作成できません。先にストレージ状態をご確認ください。";
             return true;
@@ -127,7 +127,7 @@ internal static class FleaMarketListingFormatter
             return default;
 
         var confidence = info.Battery.Confidence;
-        if (confidence == BatteryConfidenceLevel.None)
+        if (confidence == BatteryConfidenceLevel.Unavailable)
             return default;
 
         if (confidence == BatteryConfidenceLevel.Low || info.Battery.DriverAnomalySuspected)
