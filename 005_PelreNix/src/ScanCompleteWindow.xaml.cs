@@ -454,9 +454,9 @@ public partial class ScanCompleteWindow : Window
         try
         {
             _isExporting = true;
-            // The flag is cleared only through onExportFinished or an exception thrown synchronously here.
+            // The flag is cleared only through onFailed or an exception thrown synchronously here.
             ReportExportHelper.ExportLive(
-                _info, _assessmentContext, owner: this, onExportFinished: () => _isExporting = false);
+                _info, _assessmentContext, owner: this, onFailed: () => _isExporting = false);
         }
         catch (Exception)
         {

@@ -13,7 +13,7 @@ public class CpuValidatorTests
     public async Task Handoff_IsValidated_AndReportedAsHtml()
     {
         string json = "{\"WmiCoreCount\":8,\"WmiLogicalCount\":16,\"WmiClockMHz\":3600,\"WmiCpuName\":\"Test CPU 8-Core\",\"PcReportedBaseClock\":\"3.60 GHz\"}";
-        var handoff = JsonSerializer.Deserialize<HGCVHandoffData>(json);
+        var handoff = JsonSerializer.Deserialize<HG_CPU_Validator.HGCVHandoffData>(json);
 
         var result = await new CpuValidator().ValidateAsync(handoff);
         string html = CpuReportGenerator.Generate(result);

@@ -169,8 +169,8 @@ public static class DiagnosticCsvReportRenderer
 
         // A live current snapshot must not contain any section marked NotStoredInSource; if one
         // does, no CSV is produced at all.
-        if (model.ReportProfile == ReportProfile.CurrentDiagnosticSnapshot
-            && model.SourceKind == DiagnosticReportSourceKind.LiveDiagnostic
+        if (model.ReportProfile == ReportProfile.FullDiagnosticReport
+            && model.SourceKind == ReportSourceKind.LiveSession
             && HasNotStoredInSourceSection(model))
         {
             return DiagnosticCsvRenderResult.Failure(DiagnosticCsvRenderStatus.NotStoredInSourceSection, "NotStoredInSourceOnLive");
@@ -254,8 +254,8 @@ public static class DiagnosticCsvReportRenderer
         // Comparison rows come last and only for a live current snapshot whose comparison
         // succeeded; the null-conditional test is false when ComparisonSection is null, so the
         // loop below never sees a null section.
-        if (model.ReportProfile == ReportProfile.CurrentDiagnosticSnapshot
-            && model.SourceKind == DiagnosticReportSourceKind.LiveDiagnostic
+        if (model.ReportProfile == ReportProfile.FullDiagnosticReport
+            && model.SourceKind == ReportSourceKind.LiveSession
             && model.ComparisonSection?.ComparisonState == SnapshotComparisonState.ComparisonSucceeded)
         {
             foreach (var comparisonRow in model.ComparisonSection.Rows)

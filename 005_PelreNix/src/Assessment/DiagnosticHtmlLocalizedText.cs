@@ -87,7 +87,7 @@ internal sealed class DiagnosticHtmlLocalizedText
     {
         return model.ReportProfile switch
         {
-            ReportProfile.LiveReport => _resolver.Get(ReportTextKey.MetadataMethod_Live),
+            ReportProfile.FullDiagnosticReport => _resolver.Get(ReportTextKey.MetadataMethod_Live),
             ReportProfile.HistoricalAssessmentReport => _resolver.Get(ReportTextKey.MetadataMethod_HistoricalV2),
             ReportProfile.LegacyHistoricalReport => _resolver.Get(ReportTextKey.MetadataMethod_Legacy),
             _ => _resolver.Get(ReportTextKey.MetadataMethod_Live)

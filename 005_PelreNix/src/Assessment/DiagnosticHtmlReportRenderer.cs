@@ -55,8 +55,8 @@ namespace PelreNix.Assessment
             // Only a live assessment built from a live diagnosis is refused for a
             // NotStoredInSource section. Other profiles pass here, and AppendCategorySection then
             // leaves such sections out of the page without any notice.
-            if (model.ReportProfile == ReportProfile.LiveAssessmentReport &&
-                model.SourceKind == ReportSourceKind.LiveDiagnosis &&
+            if (model.ReportProfile == ReportProfile.FullDiagnosticReport &&
+                model.SourceKind == ReportSourceKind.LiveSession &&
                 HasNotStoredInSourceSection(model))
             {
                 return DiagnosticHtmlRenderResult.Failure(

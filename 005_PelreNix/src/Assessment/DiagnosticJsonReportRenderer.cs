@@ -41,8 +41,8 @@ public static class DiagnosticJsonReportRenderer
                 "UnsupportedProfile");
         }
 
-        if (model.ReportProfile == DiagnosticReportProfile.Full
-            && model.SourceKind == DiagnosticReportSourceKind.JsonSnapshot
+        if (model.ReportProfile == ReportProfile.FullDiagnosticReport
+            && model.SourceKind == ReportSourceKind.SnapshotV2
             && HasNotStoredInSourceSection(model))
         {
             return DiagnosticJsonRenderResult.Failure(

@@ -62,8 +62,8 @@ namespace PelreNix.Assessment
             // A live-current report from a historical snapshot cannot show sections the snapshot
             // never stored. If any of the eight hardware sections is NotStoredInSource, the render
             // is refused.
-            if (model.ReportProfile == ReportProfile.LiveCurrentReport
-                && model.SourceKind == ReportSourceKind.HistoricalSnapshot
+            if (model.ReportProfile == ReportProfile.FullDiagnosticReport
+                && model.SourceKind == ReportSourceKind.SnapshotV2
                 && HasNotStoredInSourceSection(model))
             {
                 return DiagnosticPdfRenderResult.Failure(
@@ -503,12 +503,12 @@ namespace PelreNix.Assessment
             DiagnosticHtmlLocalizedText text,
             bool isLegacyProfile)
         {
-            // NotStoredInSource sections are always hidden, and NotAvailable sections are hidden
+            // NotStoredInSource sections are always hidden, and Unavailable sections are hidden
             // only when empty. Any other availability with zero items adds a padded block with no
             // header, because the header rides on the first item.
             if (section.Availability == SectionAvailability.NotStoredInSource)
                 return;
-            if (section.Availability == SectionAvailability.NotAvailable && section.Items.Count == 0)
+            if (section.Availability == SectionAvailability.Unavailable && section.Items.Count == 0)
                 return;
 
             column.Item().PaddingBottom(8).Column(block =>
@@ -635,7 +635,7 @@ namespace PelreNix.Assessment
         }
 
         /// <summary>
-        /// NotAvailable sections with items count as visible. Only NotStoredInSource or an empty
+        /// Unavailable sections with items count as visible. Only NotStoredInSource or an empty
         /// item list hides a section.
         /// </summary>
         private static bool CategorySectionHasVisibleItems(DiagnosticCategorySection section)

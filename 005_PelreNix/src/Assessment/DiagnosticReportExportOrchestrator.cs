@@ -57,7 +57,7 @@ public static class DiagnosticReportExportOrchestrator
 
     /// <summary>
     /// Only SuccessV2 and SuccessLegacyV1 can produce a model. Every other status falls through to
-    /// InvalidReadResult, carrying the read's ErrorCode, or the status name when ErrorCode is null.
+    /// UnsupportedSource, carrying the read's ErrorCode, or the status name when ErrorCode is null.
     /// </summary>
     public static DiagnosticReportModelCreationResult CreateHistoricalModel(
         SnapshotReadResult readResult,
@@ -116,7 +116,7 @@ public static class DiagnosticReportExportOrchestrator
         // For example, a failed read with a null ErrorCode produces a failure whose code is the
         // status enum's name.
         return DiagnosticReportModelCreationResult.Failure(
-            DiagnosticReportModelCreationStatus.InvalidReadResult,
+            DiagnosticReportModelCreationStatus.UnsupportedSource,
             readResult.ErrorCode ?? readResult.Status.ToString());
     }
 
@@ -137,7 +137,7 @@ public static class DiagnosticReportExportOrchestrator
         try
         {
             string json = File.ReadAllText(readResult.SourcePath, Encoding.UTF8);
-            return JsonSerializer.Deserialize<Snapshot>(json, SnapshotJsonSerializerOptions.Create(writeIndented: false));
+            return JsonSerializer.Deserialize<Snapshot>(json, SnapshotJsonSerializerOptions.Create(indented: false));
         }
         catch
         {

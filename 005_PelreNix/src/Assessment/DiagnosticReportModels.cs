@@ -296,24 +296,24 @@ public sealed class DiagnosticHardwareDetailItem
         string label,
         string value,
         string? code = null,
-        string? unit = null,
-        string? description = null,
-        bool isInformational = false,
-        string? sourceLabel = null,
-        string? measurementCondition = null,
-        string? subgroup = null)
+        string? Unit = null,
+        string? Description = null,
+        bool IsInformational = false,
+        string? SourceLabel = null,
+        string? MeasurementCondition = null,
+        string? SubgroupText = null)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(label);
         ArgumentException.ThrowIfNullOrWhiteSpace(value);
         Label = label;
         Value = value;
         Code = code;
-        Unit = unit;
-        Description = description;
-        IsInformational = isInformational;
-        SourceLabel = sourceLabel;
-        MeasurementCondition = measurementCondition;
-        Subgroup = subgroup;
+        this.Unit = Unit;
+        this.Description = Description;
+        this.IsInformational = IsInformational;
+        this.SourceLabel = SourceLabel;
+        this.MeasurementCondition = MeasurementCondition;
+        Subgroup = SubgroupText;
     }
 
     /// <summary>
@@ -944,8 +944,8 @@ internal static class DiagnosticReportLegacyV1Mapper
             label,
             value,
             "Legacy." + fieldName,
-            description: "Snapshot v1 に保存された情報です。",
-            isInformational: true));
+            Description: "Snapshot v1 に保存された情報です。",
+            IsInformational: true));
     }
 
     /// <summary>
@@ -964,8 +964,8 @@ internal static class DiagnosticReportLegacyV1Mapper
             label,
             value.Value.ToString(System.Globalization.CultureInfo.InvariantCulture),
             "Legacy." + fieldName,
-            description: "Snapshot v1 に保存された情報です。",
-            isInformational: true));
+            Description: "Snapshot v1 に保存された情報です。",
+            IsInformational: true));
     }
 
     /// <summary>

@@ -32,14 +32,14 @@ public static class DiagnosticSmartStateRules
     /// <summary>True when availability and critical assessment do not contradict.</summary>
     public static bool IsConsistent(SmartAvailabilityState availability, SmartCriticalAssessment critical)
     {
-        // Allowed pairs are: Succeeded with AvailableNoCritical or NotApplicable;
+        // Allowed pairs are: Succeeded only with AvailableNoWarning;
         // SucceededWithCriticalWarning only with AvailableWithWarning; Unavailable, Unsupported or
         // ReadError with NotEvaluated or Unavailable; NotEvaluated only with NotEvaluated. Any
         // other combination returns false, so Succeeded paired with NotEvaluated is rejected.
         return availability switch
         {
             SmartAvailabilityState.Succeeded =>
-                critical is SmartCriticalAssessment.AvailableNoCritical or SmartCriticalAssessment.NotApplicable,
+                critical == SmartCriticalAssessment.AvailableNoWarning,
             SmartAvailabilityState.SucceededWithCriticalWarning =>
                 critical == SmartCriticalAssessment.AvailableWithWarning,
             SmartAvailabilityState.Unavailable

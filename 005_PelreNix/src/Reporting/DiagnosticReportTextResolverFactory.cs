@@ -1,9 +1,9 @@
 /*
  * Builds a resolver for the requested report language.
  */
-using PelreNix.Assessment;
+using PelreNix.Reporting;
 
-namespace PelreNix.Reporting;
+namespace PelreNix.Assessment;
 
 internal static class DiagnosticReportTextResolverFactory
 {

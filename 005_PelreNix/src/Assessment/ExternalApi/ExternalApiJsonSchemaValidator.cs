@@ -51,7 +51,7 @@ public static class ExternalApiJsonSchemaValidator
         lock (ValidationSync)
         {
             result = ContractSchema.Value.Evaluate(
-                instance,
+                JsonSerializer.SerializeToElement(instance),
                 new EvaluationOptions { OutputFormat = OutputFormat.List });
         }
 

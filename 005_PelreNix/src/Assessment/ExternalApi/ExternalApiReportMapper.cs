@@ -290,7 +290,7 @@ public static partial class ExternalApiReportMapper
             return item.Code;
         }
 
-        if (sourceKind != ReportSourceKind.Live)
+        if (sourceKind != ReportSourceKind.LiveSession)
         {
             throw new ExternalApiPrivacyException("ExternalApiPrivacyViolation");
         }
