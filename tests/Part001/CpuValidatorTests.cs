@@ -12,8 +12,10 @@ public class CpuValidatorTests
     [Fact]
     public async Task Handoff_IsValidated_AndReportedAsHtml()
     {
-        string json = "{\"WmiCoreCount\":8,\"WmiLogicalCount\":16,\"WmiClockMHz\":3600,\"WmiCpuName\":\"Test CPU 8-Core\",\"PcReportedBaseClock\":\"3.60 GHz\"}";
-        var handoff = JsonSerializer.Deserialize<HG_CPU_Validator.HGCVHandoffData>(json);
+        // PelreNix's launcher writes the handoff (then finds no tool beside the tests); it is read as 001's start reads it.
+        PelreNix.HGCpuValidatorLauncher.Launch(new PelreNix.SystemInfo { CpuName = "Test CPU 8-Core", CpuCores = "8", CpuThreads = "16", CpuClock = "3.60 GHz" });
+        var handoff = JsonSerializer.Deserialize<HG_CPU_Validator.HGCVHandoffData>(File.ReadAllText(Path.Combine(Path.GetTempPath(), "hg_cpu_handoff.json")));
+        Assert.Equal(("Test CPU 8-Core", 8, 16, "3.60 GHz"), (handoff!.WmiCpuName, handoff.WmiCoreCount, handoff.WmiLogicalCount, handoff.PcReportedBaseClock));
 
         var result = await new CpuValidator().ValidateAsync(handoff);
         string html = CpuReportGenerator.Generate(result);

@@ -77,3 +77,25 @@ public class DriveValidatorTests
         Assert.False(summary.RecommendFullScan);
     }
 }
+
+public class DriveHandoffTests
+{
+    [Fact]
+    public void LauncherHandoff_IsReadByTheToolsHandoffType()
+    {
+        // A plain file stands in for the tool, so PelreNix's launcher writes the handoff; starting it then fails quietly.
+        var tool = Path.Combine(AppContext.BaseDirectory, "HG_Drive_Validator.exe");
+        File.WriteAllText(tool, "");
+        try
+        {
+            PelreNix.HGDriveValidatorLauncher.Launch(new PelreNix.SystemInfo { DiskModel = "Test SSD 512GB", SmartPowerOnHours = "1234" }, "D");
+            var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "hgdv_handoff.json"));
+            var handoff = System.Text.Json.JsonSerializer.Deserialize<HGDVHandoff>(json)!;
+            Assert.Equal(("D", "Test SSD 512GB", 1234L), (handoff.DriveLetter, handoff.Model, handoff.SmartPowerHours));
+        }
+        finally
+        {
+            File.Delete(tool);
+        }
+    }
+}
