@@ -62,6 +62,18 @@ public class DriveValidatorTests
     }
 
     [Fact]
+    public void HtmlReport_ShowsTheVerdictOfTheSummary()
+    {
+        var drive = new DriveCandidate { DriveLetter = "T", DriveRoot = Path.GetTempPath(), TotalBytes = 500_107_862_016 };
+        var validator = new DriveValidator();
+
+        var bad = new ResultWindow(validator.BuildSummary(drive, Spots(2), null)).Html;
+        Assert.StartsWith("<!DOCTYPE html>", bad.TrimStart(), StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("詳細確認推奨", bad);
+        Assert.DoesNotContain("詳細確認推奨", new ResultWindow(validator.BuildSummary(drive, Spots(0), null)).Html);
+    }
+
+    [Fact]
     public void BadFullScanBlock_MarksFullScanMismatch()
     {
         var drive = new DriveCandidate { DriveRoot = Path.GetTempPath(), TotalBytes = 500_107_862_016 };
