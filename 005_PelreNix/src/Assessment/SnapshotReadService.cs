@@ -1,6 +1,7 @@
 /*
  * Reads one saved snapshot file: schema version 2 becomes a validated V2 document, a file with no
- * or an older schema version becomes a legacy V1 view, and anything unreadable a failure result.
+ * or an older schema version becomes a legacy V1 view (the shape SnapshotEngine saves), and anything
+ * unreadable a failure result.
  */
 using System.IO;
 using System.Text.Json;
@@ -58,11 +59,16 @@ public sealed class SnapshotReadService : ISnapshotDocumentReader
         var healthText = Text("HealthStatus");
         return new LegacySnapshotView
         {
-            LegacyHealthStatus = Enum.TryParse<LegacySnapshotHealthStatus>(healthText, out var health) ? health : default,
+            LegacyHealthStatus = healthText switch
+            {
+                "良好" => LegacySnapshotHealthStatus.Good,
+                "確認推奨" => LegacySnapshotHealthStatus.ReviewRecommended,
+                _ => LegacySnapshotHealthStatus.NotEvaluated
+            },
             LegacyHealthStatusText = healthText,
             Id = Text("Id"),
             Label = Text("Label"),
-            CreatedAt = Text("CreatedAt"),
+            CreatedAt = Text("SavedAt"),
             SourcePath = sourcePath,
             OriginalSchemaVersion = schemaVersion
         };
