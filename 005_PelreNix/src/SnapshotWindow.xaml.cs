@@ -28,10 +28,12 @@ public partial class SnapshotWindow : Window
 
     private void LoadList() =>
         LstSnapshots.ItemsSource = _engine.LoadAll()
-            .Select(s => new { Snapshot = s, DisplayText = $"{s.SavedAt}  {s.Label}  {s.HealthStatus}" })
+            .Select(s => new Entry(s, $"{s.SavedAt}  {s.Label}  {s.HealthStatus}"))
             .ToList();
 
-    private Snapshot? Selected => (LstSnapshots.SelectedItem as dynamic)?.Snapshot as Snapshot;
+    private Snapshot? Selected => (LstSnapshots.SelectedItem as Entry)?.Snapshot;
+
+    internal sealed record Entry(Snapshot Snapshot, string DisplayText);
 
     private void BtnSave_Click(object sender, RoutedEventArgs e)
     {

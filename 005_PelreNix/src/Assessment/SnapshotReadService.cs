@@ -36,7 +36,7 @@ public sealed class SnapshotReadService : ISnapshotDocumentReader
             if (schemaVersion != SnapshotV2Document.CurrentSchemaVersion)
                 return SnapshotReadResult.Failure(SnapshotReadStatus.UnsupportedSchema, sourcePath, schemaVersion);
 
-            var document = JsonSerializer.Deserialize<SnapshotV2Document>(json, SnapshotJsonSerializerOptions.Create());
+            var document = root.Deserialize<SnapshotV2Document>(SnapshotJsonSerializerOptions.Create());
             if (document is null)
                 return SnapshotReadResult.Failure(SnapshotReadStatus.Corrupt, sourcePath, schemaVersion);
             if (!SnapshotV2DocumentValidator.TryValidateLiveDocumentCore(document, out var errorCode))
