@@ -198,11 +198,11 @@ namespace QuestPDF.Fluent
             foreach (var span in Spans)
             {
                 var style = span.SpanStyle.Over(ctx.DefaultStyle);
-                var font = ctx.Font(style);
                 var brush = new XSolidBrush(LayoutContext.ParseColor(style.Color ?? "#000000"));
                 foreach (var piece in Pieces(span.Text))
                 {
                     if (piece == "\n") { lines.Add(new()); lineW = 0; continue; }
+                    var font = ctx.Font(style, piece);
                     var w = ctx.Measure.MeasureString(piece, font).Width;
                     if (lineW + w > width && lines[^1].Count > 0)
                     {
@@ -396,13 +396,20 @@ namespace QuestPDF.Fluent
             Gfx?.Dispose();
         }
 
-        public XFont Font(TextStyle style)
+        /// <summary>The first of the style's families that has a glyph for every character of text, as QuestPDF's fallback does.</summary>
+        public XFont Font(TextStyle style, string text)
         {
-            var family = FontResolver.PickFamily(style.Families);
-            var key = (family, (double)(style.Size ?? 12), style.IsBold == true);
-            if (!_fonts.TryGetValue(key, out var font))
-                _fonts[key] = font = new XFont(family, key.Item2, key.Item3 ? XFontStyleEx.Bold : XFontStyleEx.Regular);
-            return font;
+            XFont? first = null;
+            foreach (var family in FontResolver.PickFamilies(style.Families))
+            {
+                var key = (family, (double)(style.Size ?? 12), style.IsBold == true);
+                if (!_fonts.TryGetValue(key, out var font))
+                    _fonts[key] = font = new XFont(family, key.Item2, key.Item3 ? XFontStyleEx.Bold : XFontStyleEx.Regular);
+                first ??= font;
+                if (text.EnumerateRunes().All(r => System.Text.Rune.IsWhiteSpace(r) || GlyphHelper.GlyphIndexFromCodePoint(r.Value, font) != 0))
+                    return font;
+            }
+            return first!;
         }
 
         public double MeasureHeight(Element? element, double x, double width)
@@ -479,17 +486,18 @@ namespace QuestPDF.Fluent
 
         internal static void Reset() { }
 
-        internal static string PickFamily(string[] families)
+        /// <summary>The registered families named by the style, in its order; else the first registered or the machine's.</summary>
+        internal static List<string> PickFamilies(string[] families)
         {
             lock (Drawing.FontManager.Registered)
             {
-                foreach (var f in families)
-                    if (Drawing.FontManager.Registered.ContainsKey(f))
-                        return f;
+                var picked = families.Where(Drawing.FontManager.Registered.ContainsKey).ToList();
+                if (picked.Count > 0)
+                    return picked;
                 if (!Settings.UseEnvironmentFonts && Drawing.FontManager.Registered.Count > 0)
-                    return Drawing.FontManager.Registered.Keys.First();
+                    return new() { Drawing.FontManager.Registered.Keys.First() };
             }
-            return SystemFamily;
+            return new() { SystemFamily };
         }
 
         public FontResolverInfo? ResolveTypeface(string familyName, bool bold, bool italic) =>
