@@ -1,6 +1,6 @@
-// Stand-in for LibreHardwareMonitor (not used in this build): the hardware tree that PelreNix's
-// CpuTemperatureReader walks. No sensor driver is reachable here, so a Computer opens with no
-// hardware and every walk finds no sensors.
+// This project's stand-in for LibreHardwareMonitorLib, which is not served here: the members of the
+// hardware tree that PelreNix's CpuTemperatureReader walks. No sensor driver is reachable here, so a
+// Computer opens with no hardware and every walk finds no sensors.
 using System;
 using System.Collections.Generic;
 
@@ -8,41 +8,12 @@ namespace LibreHardwareMonitor.Hardware;
 
 public enum HardwareType
 {
-    Motherboard,
-    SuperIO,
-    Cpu,
-    Memory,
-    GpuNvidia,
-    GpuAmd,
-    GpuIntel,
-    Storage,
-    Network,
-    Cooler,
-    EmbeddedController,
-    Psu,
-    Battery
+    Motherboard
 }
 
 public enum SensorType
 {
-    Voltage,
-    Current,
-    Power,
-    Clock,
-    Temperature,
-    Load,
-    Frequency,
-    Fan,
-    Flow,
-    Control,
-    Level,
-    Factor,
-    Data,
-    SmallData,
-    Throughput,
-    TimeSpan,
-    Energy,
-    Noise
+    Temperature
 }
 
 public interface IVisitor
@@ -82,8 +53,6 @@ public interface ISensor : IElement
 
 public interface IParameter : IElement
 {
-    string Name { get; }
-    float Value { get; }
 }
 
 public class Computer : IComputer

@@ -1,5 +1,6 @@
-// Stand-in for LibreHardwareMonitor (not used in this build): PawnIO driver detection. The driver
-// is a Windows kernel driver that this build cannot load, so it is reported as not installed.
+// This project's stand-in for LibreHardwareMonitorLib, which is not served here: PawnIO driver
+// detection. The driver is a Windows kernel driver that this build cannot load, so it is reported
+// as not installed.
 using System;
 
 namespace LibreHardwareMonitor.PawnIo;

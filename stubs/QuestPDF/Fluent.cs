@@ -1,6 +1,7 @@
-// Stand-in for QuestPDF (not used in this build): the fluent document API PelreNix calls. Elements
-// form a tree that is laid out top to bottom onto A4 pages with PDFsharp; content that does not fit
-// moves to a new page, and the page header and footer repeat on every page.
+// This project's stand-in for QuestPDF, which is not served here for this project: the fluent
+// document API PelreNix calls. Elements form a tree that is laid out top to bottom onto A4 pages
+// with PDFsharp; content that does not fit moves to a new page, and the page header and footer
+// repeat on every page.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -182,7 +183,6 @@ namespace QuestPDF.Fluent
         public TextSpanDescriptor FontSize(float size) { SpanStyle = SpanStyle with { Size = size }; return this; }
         public TextSpanDescriptor FontColor(string color) { SpanStyle = SpanStyle with { Color = color }; return this; }
         public TextSpanDescriptor Bold() { SpanStyle = SpanStyle with { IsBold = true }; return this; }
-        public TextSpanDescriptor SemiBold() => Bold();
     }
 
     public sealed class TextDescriptor : Element
@@ -267,13 +267,7 @@ namespace QuestPDF.Fluent
         internal readonly Container HeaderSlot = new(), ContentSlot = new(), FooterSlot = new();
 
         public void Size(PageSize size) => PageSize = size;
-        public void Margin(float value, Unit unit = Unit.Point) => MarginPoints = value * unit switch
-        {
-            Unit.Millimetre => 72 / 25.4f,
-            Unit.Centimetre => 72 / 2.54f,
-            Unit.Inch => 72f,
-            _ => 1f
-        };
+        public void Margin(float value, Unit unit = Unit.Point) => MarginPoints = value;
         public void DefaultTextStyle(TextStyle style) => DefaultStyle = style.Over(DefaultStyle);
         public void DefaultTextStyle(Func<TextStyle, TextStyle> handler) => DefaultStyle = handler(DefaultStyle).Over(DefaultStyle);
         public IContainer Header() => HeaderSlot;

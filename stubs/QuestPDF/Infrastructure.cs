@@ -1,5 +1,5 @@
-// Stand-in for QuestPDF (not used in this build): settings, styles, units, colours and page sizes
-// that PelreNix uses, written from its callers.
+// This project's stand-in for QuestPDF, which is not served here for this project: settings, styles, units, colours
+// and page sizes that PelreNix uses, written from its callers.
 using System;
 
 namespace QuestPDF
@@ -14,9 +14,9 @@ namespace QuestPDF
 
 namespace QuestPDF.Infrastructure
 {
-    public enum LicenseType { Community, Professional, Enterprise }
+    public enum LicenseType { Community, Professional }
 
-    public enum Unit { Point, Millimetre, Centimetre, Inch }
+    public enum Unit { Point }
 
     public sealed record TextStyle
     {

@@ -19,10 +19,11 @@ public class LicenseRepairEngineTests
         Assert.Equal(status.StatusDescription, step.ResultMessage);
     }
 
-    [Fact]
+    // Runs only off Windows, where slmgr (cscript.exe) is absent, so its steps fail and the machine's licence is never touched.
+    [FactWhereSlmgrAbsent]
     public void KmsWithOemKey_RunsFourSteps_MalformedKeyNeverReachesSlmgr()
     {
-        // As App does at start; slmgr (cscript.exe) is absent off Windows, so its steps fail.
+        // As App does at start.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         var status = new LicenseStatus { Channel = "VOLUME_KMSCLIENT", HasOemKey = true, OemKeyFull = "ABCDE-12345 & x" };
         var reported = new List<RepairStep>();
@@ -34,5 +35,15 @@ public class LicenseRepairEngineTests
         Assert.All(steps, s => Assert.False(s.Success));
         Assert.Equal("プロダクトキーの形式が不正です", steps[2].ResultMessage);
         Assert.StartsWith("実行エラー:", steps[0].ResultMessage);
+    }
+}
+
+/// <summary>Skips the test on Windows, where ExecuteRepair would run the real slmgr.</summary>
+public sealed class FactWhereSlmgrAbsentAttribute : FactAttribute
+{
+    public FactWhereSlmgrAbsentAttribute()
+    {
+        if (OperatingSystem.IsWindows())
+            Skip = "Windows has slmgr: this test would change the machine's licence.";
     }
 }
