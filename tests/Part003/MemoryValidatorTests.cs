@@ -38,9 +38,9 @@ public class MemoryValidatorTests
     }
 
     [Fact]
-    public void ReportGenerator_ShowsFailSummaryForFailedCells()
+    public void ReportGenerator_ShowsFailSummaryAndSpeedNote()
     {
-        var preDiag = new MemoryPreDiag();
+        var preDiag = new MemoryPreDiag { SpeedInterpretationNote = "3200 MT/s（ConfiguredClockSpeed）" };
         var summary = new MemoryValidationSummary { TotalCells = 2, PassCells = 1, FailCells = 1 };
         var cells = new List<MemoryCellResult>
         {
@@ -52,5 +52,6 @@ public class MemoryValidatorTests
 
         Assert.Contains("参考：照合で確認したい項目があります", html);
         Assert.DoesNotContain("照合上、大きなずれは見つかりませんでした", html);
+        Assert.Contains("速度の解釈", html);
     }
 }
