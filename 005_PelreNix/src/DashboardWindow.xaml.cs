@@ -404,11 +404,11 @@ namespace PelreNix
         }
 
         /// <summary>
-        /// The advanced view gets only the snapshot, and this window closes.
+        /// The advanced view gets all four state objects, and this window closes.
         /// </summary>
         private void BtnAdvanced_Click(object sender, RoutedEventArgs e)
         {
-            new AdvancedWindow(_info).Show();
+            new AdvancedWindow(_info, _profile, _eval, _assessmentContext).Show();
             Close();
         }
         private void BtnSettings_Click(object sender, RoutedEventArgs e)
@@ -469,8 +469,7 @@ namespace PelreNix
         }
         private void BtnSpecCompare_Click(object sender, RoutedEventArgs e)
         {
-            // Spec comparison gets only the snapshot.
-            new SpecCompareWindow(_info).Show();
+            new SpecCompareWindow(_info, _profile, _eval, _assessmentContext).Show();
             Close();
         }
 

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows;
+using PelreNix.Assessment;
 
 namespace PelreNix
 {
@@ -19,11 +20,18 @@ namespace PelreNix
         /// message, while Back still passes the null on.
         /// </summary>
         private SystemInfo _info;
+        private DiagnosticProfile? _profile;
+        private RulePackEvaluation? _eval;
+        private ScanAssessmentContext? _assessmentContext;
 
-        public SpecCompareWindow(SystemInfo info = null)
+        public SpecCompareWindow(SystemInfo info = null, DiagnosticProfile? profile = null,
+            RulePackEvaluation? eval = null, ScanAssessmentContext? assessmentContext = null)
         {
             InitializeComponent();
             _info = info;
+            _profile = profile;
+            _eval = eval;
+            _assessmentContext = assessmentContext;
             LoadSavedInput();
         }
 
@@ -204,9 +212,9 @@ namespace PelreNix
 
         private void BtnBack_Click(object sender, RoutedEventArgs e)
         {
-            // Opens a new dashboard with the same SystemInfo, which may be null, and then closes
+            // Opens a new dashboard with the same four values, which may be null, and then closes
             // this window.
-            new DashboardWindow(_info).Show();
+            new DashboardWindow(_info, _profile, _eval, _assessmentContext).Show();
             Close();
         }
     }

@@ -11,10 +11,18 @@ public static class LegalDialog
 {
     public static void Show(Window owner, LegalApp app)
     {
+        string name = app switch
+        {
+            LegalApp.Inspector => "CALRIVAN PC Inspector",
+            LegalApp.CpuValidator => "CALRIVAN CPU Validator",
+            LegalApp.DriveValidator => "CALRIVAN Drive Validator",
+            LegalApp.MemoryValidator => "CALRIVAN Memory Validator",
+            _ => "CALRIVAN License Repair"
+        };
         var text = new TextBox
         {
-            Text = $"{app}\n\nThis software is provided as is, without warranty of any kind. " +
-                   "Diagnostic results are for reference only; back up your data before any test.",
+            Text = $"{name}\n\n本ソフトウェアは現状のまま提供され、いかなる保証もありません。" +
+                   "診断結果は参考情報です。検査の前に必ずデータをバックアップしてください。",
             IsReadOnly = true,
             TextWrapping = TextWrapping.Wrap,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
@@ -27,7 +35,7 @@ public static class LegalDialog
         panel.Children.Add(text);
         var dialog = new Window
         {
-            Title = "Terms of Use",
+            Title = $"{name} — 法的情報",
             Width = 520,
             Height = 360,
             Owner = owner,
