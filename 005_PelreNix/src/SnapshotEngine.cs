@@ -2,8 +2,9 @@
  * Captures diagnostic results as flat string snapshots and stores each one as an indented JSON
  * file, named by its timestamp id, in a single folder. It can also compare two snapshots field by
  * field. FromSystemInfo copies display values from a SystemInfo and derives the health label. Save
- * and Delete act only on ids that match the timestamp pattern. LoadAll reads every file and orders
- * the results newest first; LoadFirst, LoadPrevious, SaveFirstIfNotExists and
+ * and Delete act only on ids that match the timestamp pattern. LoadAll reads the files that
+ * SnapshotReadService takes as legacy v1, not the v2 documents a scan saves in the same folder, and
+ * orders the results newest first; LoadFirst, LoadPrevious, SaveFirstIfNotExists and
  * ResolveComparisonState all build on it. Compare turns a pair of snapshots into labelled
  * before/after rows.
  */
@@ -96,6 +97,8 @@ namespace PelreNix
         /// directly into the snapshot folder.
         /// </summary>
         private static readonly Regex IdPattern = new Regex(@"^\d{8}_\d{6}$", RegexOptions.CultureInvariant);
+
+        private static readonly SnapshotReadService Reader = new();
 
         private readonly string _snapshotDir;
 
@@ -225,13 +228,14 @@ namespace PelreNix
         public List<Snapshot> LoadAll()
         {
             var result = new List<Snapshot>();
-            // Each file is parsed on its own. Unreadable, malformed or literal-null JSON is
-            // skipped, so the count returned can be lower than the file count;
-            // ResolveComparisonState relies on that difference.
+            // Each file is parsed on its own. Unreadable, malformed or literal-null JSON and any
+            // file the reader does not take as legacy v1 are skipped, so the count returned can be
+            // lower than the file count; ResolveComparisonState relies on that difference.
             foreach (var file in Directory.GetFiles(_snapshotDir, "*.json"))
             {
                 try
                 {
+                    if (Reader.Read(file).AssessmentKind != SnapshotAssessmentKind.LegacyV1) continue;
                     var json = File.ReadAllText(file, System.Text.Encoding.UTF8);
                     var snap = JsonSerializer.Deserialize<Snapshot>(json, _jsonOpts);
                     if (snap != null) result.Add(snap);
@@ -274,8 +278,9 @@ namespace PelreNix
             try
             {
                 // A missing or inaccessible folder is reported as a failed comparison instead of
-                // throwing.
-                jsonFiles = Directory.GetFiles(_snapshotDir, "*.json");
+                // throwing. V2 documents are not counted, as LoadAll leaves them out.
+                jsonFiles = Directory.GetFiles(_snapshotDir, "*.json")
+                    .Where(f => Reader.Read(f).AssessmentKind != SnapshotAssessmentKind.LiveV2).ToArray();
             }
             catch
             {

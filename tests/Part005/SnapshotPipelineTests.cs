@@ -43,4 +43,19 @@ public class SnapshotPipelineTests
         Assert.Equal(30, hours.SignedDelta);
         Assert.Equal(2, Directory.GetFiles(dir, "*.json").Length);
     }
+
+    [Fact]
+    public void SnapshotList_HoldsTheLegacyFile_NotTheScansV2Document()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "snap-" + Guid.NewGuid().ToString("N"));
+        Assert.True(Scan(Machine("100"), dir, new DateTimeOffset(2026, 1, 1, 10, 0, 0, TimeSpan.Zero)).IsSaveSuccess);
+        var engine = new SnapshotEngine(dir);
+        var saved = engine.FromSystemInfo(Machine("100"));
+        engine.Save(saved);
+
+        var listed = Assert.Single(engine.LoadAll());
+        Assert.Equal(saved.Id, listed.Id);
+        Assert.Empty(engine.Compare(listed, engine.FromSystemInfo(Machine("100"))));
+        Assert.Equal(SnapshotComparisonState.NoPreviousSnapshot, engine.ResolveComparisonState());
+    }
 }
