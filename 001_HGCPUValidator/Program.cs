@@ -17,7 +17,7 @@ namespace HG_CPU_Validator
 
             var result = new CpuValidator().ValidateAsync(handoff).GetAwaiter().GetResult();
             string reportPath = Path.Combine(Path.GetTempPath(), "hg_cpu_report.html");
-            File.WriteAllText(reportPath, CpuReportGenerator.Generate(result));
+            File.WriteAllText(reportPath, CpuReportGenerator.Generate(result, handoff));
             Process.Start(new ProcessStartInfo(reportPath) { UseShellExecute = true });
             return 0;
         }

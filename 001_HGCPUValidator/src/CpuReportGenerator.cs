@@ -16,7 +16,7 @@ namespace HG_CPU_Validator
 {
     public static class CpuReportGenerator
     {
-        public static string Generate(CpuValidationResult result)
+        public static string Generate(CpuValidationResult result, HGCVHandoffData? handoff = null)
         {
             var r   = result.RawData;
             // Read once so the page title and the meta bar show the same moment.
@@ -142,6 +142,15 @@ namespace HG_CPU_Validator
             // Only PossiblyVirtual and VirtualMachine get their own text; every other
             // HypervisorKind is reported as physical hardware.
             sb.AppendLine(InfoRow("ハイパーバイザー", hypervisorLine));
+            // PelreNix から引き継いだ表示値。公式最大ブーストは値が無ければ行ごと省く。
+            if (handoff != null)
+            {
+                sb.AppendLine(InfoRow(CpuHandoffDisplayHelper.LabelPcReportedBaseClock, CpuHandoffDisplayHelper.FormatPcReportedBaseClock(handoff)));
+                if (CpuHandoffDisplayHelper.FormatOptionalReference(handoff.OfficialBoostDisplay) is { } boost)
+                    sb.AppendLine(InfoRow(CpuHandoffDisplayHelper.LabelOfficialBoost, boost));
+                sb.AppendLine(InfoRow(CpuHandoffDisplayHelper.LabelOfficialTdp, CpuHandoffDisplayHelper.FormatOfficialTdpDisplay(handoff.OfficialTdpDisplay)));
+                sb.AppendLine(InfoRow(CpuHandoffDisplayHelper.LabelOfficialLaunch, CpuHandoffDisplayHelper.FormatOfficialLaunchDisplay(handoff.OfficialLaunchDisplay)));
+            }
             sb.AppendLine("  </table>");
             sb.AppendLine("</div>");
 

@@ -13,16 +13,18 @@ public class CpuValidatorTests
     public async Task Handoff_IsValidated_AndReportedAsHtml()
     {
         // PelreNix's launcher writes the handoff (then finds no tool beside the tests); it is read as 001's start reads it.
-        PelreNix.HGCpuValidatorLauncher.Launch(new PelreNix.SystemInfo { CpuName = "Test CPU 8-Core", CpuCores = "8", CpuThreads = "16", CpuClock = "3.60 GHz" });
+        PelreNix.HGCpuValidatorLauncher.Launch(new PelreNix.SystemInfo { CpuName = "Test CPU 8-Core", CpuCores = "8", CpuThreads = "16", CpuClock = "3.19 GHz",
+            CpuOfficialBoostClockMhz = 4600, CpuOfficialDefaultTdpW = 65, CpuOfficialLaunchDisplay = "2017年Q4" });
         var handoff = JsonSerializer.Deserialize<HG_CPU_Validator.HGCVHandoffData>(File.ReadAllText(Path.Combine(Path.GetTempPath(), "hg_cpu_handoff.json")));
-        Assert.Equal(("Test CPU 8-Core", 8, 16, "3.60 GHz"), (handoff!.WmiCpuName, handoff.WmiCoreCount, handoff.WmiLogicalCount, handoff.PcReportedBaseClock));
+        Assert.Equal(("Test CPU 8-Core", 8, 16, "3.19 GHz"), (handoff!.WmiCpuName, handoff.WmiCoreCount, handoff.WmiLogicalCount, handoff.PcReportedBaseClock));
 
         var result = await new CpuValidator().ValidateAsync(handoff);
-        string html = CpuReportGenerator.Generate(result);
+        string html = CpuReportGenerator.Generate(result, handoff);
 
         Assert.NotEmpty(result.Items);
         Assert.StartsWith("<!DOCTYPE html>", html);
         Assert.Contains(result.SummaryTitle, html);
+        Assert.All(new[] { "3.19 GHz", "4.60 GHz（参考・公称）", "65W", "2017年Q4" }, v => Assert.Contains(v, html));
     }
 
     [Fact]
