@@ -1,8 +1,12 @@
 /*
  * Resolves a CPU's official boost/base clock, TDP, launch and memory limit from the offline table
  * and writes them into SystemInfo, and answers whether the stored values count as verified and
- * which source they came from.
+ * which source they came from. The online half reads the maker's official page through
+ * CpuBoostSpecParser and falls back to the offline table.
  */
+using System.Net.Http;
+using System.Text.RegularExpressions;
+
 namespace PelreNix;
 
 /// <summary>Found is false on a miss; IsOffline marks values from CpuBoostDatabase.json.</summary>
@@ -44,9 +48,101 @@ public static class CpuBoostResolver
         };
     }
 
-    /// <summary>オフラインDBで照合する（オンライン照合先はコード上に未定義のため allowOnline は現状オフライン結果のみ）。</summary>
-    public static Task<CpuBoostResolution> ResolveHybridAsync(string cpuName, bool allowOnline)
-        => Task.FromResult(ResolveOffline(cpuName));
+    /// <summary>
+    /// Official spec hosts as "Intel base;AMD base". HG_CPU_SPEC_HOSTS replaces them, so a run can
+    /// point the lookup at a local server.
+    /// </summary>
+    private const string DefaultSpecHosts = "https://ark.intel.com;https://www.amd.com";
+
+    private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(12) };
+
+    /// <summary>
+    /// With allowOnline, the maker's official page is read first; the offline table answers on a
+    /// miss or error.
+    /// </summary>
+    public static async Task<CpuBoostResolution> ResolveHybridAsync(string cpuName, bool allowOnline)
+    {
+        var offline = ResolveOffline(cpuName);
+        var online = allowOnline ? await FetchOnlineAsync(cpuName) : null;
+        if (online == null)
+            return offline;
+
+        return new CpuBoostResolution
+        {
+            Found = true,
+            IsOffline = false,
+            CpuName = cpuName,
+            DisplayHint = online.DisplayHint,
+            SourceKind = online.SourceKind,
+            SourceUrl = online.SourceUrl,
+            MaxBoostMhz = online.MaxBoostMhz,
+            BaseClockMhz = online.BaseClockMhz,
+            MaxMemoryGb = online.MaxMemoryGb,
+            MaxMemorySourceKind = online.SourceKind,
+            // TDP and launch come from the page when it names a TDP, else from the offline table.
+            Lookup = online.DefaultTdpW > 0
+                ? new CpuBoostLookupResult
+                {
+                    ModelCode = online.ModelCode, Vendor = online.Vendor, MaxBoostGhz = online.MaxBoostGhz,
+                    BaseClockGhz = online.BaseClockGhz, DefaultTdpW = online.DefaultTdpW, CTdpMinW = online.CTdpMinW,
+                    CTdpMaxW = online.CTdpMaxW, LaunchDisplay = online.LaunchDisplay, MaxMemoryGb = online.MaxMemoryGb
+                }
+                : offline.Lookup
+        };
+    }
+
+    /// <summary>
+    /// AMD: the product page named after the Ryzen tier and model code. Intel: the search JSON
+    /// picks a product id and its product page is read; when that page gives no boost, the search
+    /// title's "up to" clock is used (online_intel_search). Null when no boost clock is found.
+    /// </summary>
+    private static async Task<CpuBoostOnlineLookupResult?> FetchOnlineAsync(string cpuName)
+    {
+        if (!CpuBoostDatabaseLookup.TryExtractModelCode(cpuName, out var code))
+            return null;
+        var hosts = (Environment.GetEnvironmentVariable("HG_CPU_SPEC_HOSTS") ?? DefaultSpecHosts).Split(';');
+        var amdTier = Regex.Match(cpuName, @"\bRyzen\s+(?:AI\s+)?(\d+)", RegexOptions.IgnoreCase);
+
+        string vendor, kind, url, page;
+        if (amdTier.Success)
+        {
+            (vendor, kind) = ("AMD", "online_amd");
+            url = $"{hosts[^1].TrimEnd('/')}/en/products/cpu/amd-ryzen-{amdTier.Groups[1].Value}-{code.ToLowerInvariant()}";
+            page = await GetOrEmptyAsync(url);
+        }
+        else
+        {
+            (vendor, kind) = ("Intel", "online_intel_search");
+            url = $"{hosts[0].TrimEnd('/')}/content/www/us/en/ark/search.json?q={Uri.EscapeDataString(code)}";
+            page = await GetOrEmptyAsync(url);
+            if (CpuBoostSpecParser.TrySelectIntelProductId(page, code, out var productId))
+            {
+                var productUrl = $"{hosts[0].TrimEnd('/')}/content/www/us/en/ark/products/{productId}.html";
+                var product = await GetOrEmptyAsync(productUrl);
+                if (CpuBoostSpecParser.TryParseMaxBoostGhz(product, code, out _))
+                    (kind, url, page) = ("online_intel", productUrl, product);
+            }
+        }
+
+        if (!CpuBoostSpecParser.TryParseMaxBoostGhz(page, code, out var boost))
+            return null;
+        CpuBoostSpecParser.TryParseBaseClockGhz(page, code, out var baseGhz);
+        CpuBoostSpecParser.TryParseOfficialSpec(page, out var tdp, out var tdpMin, out var tdpMax, out var launch);
+        CpuBoostSpecParser.TryParseMaxMemoryGb(page, out var maxMemory);
+        return new CpuBoostOnlineLookupResult
+        {
+            MaxBoostGhz = boost, BaseClockGhz = baseGhz, ModelCode = code, Vendor = vendor, SourceUrl = url,
+            SourceKind = kind, DefaultTdpW = tdp, CTdpMinW = tdpMin, CTdpMaxW = tdpMax, LaunchDisplay = launch,
+            MaxMemoryGb = maxMemory
+        };
+    }
+
+    /// <summary>A failed or timed-out request reads as an empty page, which every parser rejects.</summary>
+    private static async Task<string> GetOrEmptyAsync(string url)
+    {
+        try { return await Http.GetStringAsync(url); }
+        catch (Exception) { return ""; }
+    }
 
     public static void ApplyTo(SystemInfo info, CpuBoostResolution result)
     {
