@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using PelreNix;
 using Xunit;
 
@@ -36,25 +33,8 @@ public class CpuBoostOnlineLookupTests
     [Fact]
     public async Task HybridLookup_ReadsIntelAndAmdOfficialPages_AndFallsBackOfflineOnAMiss()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string host = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-        probe.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add(host + "/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (true)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); } catch { return; }
-                bool known = Pages.TryGetValue(ctx.Request.Url!.AbsolutePath, out var page);
-                ctx.Response.StatusCode = known ? 200 : 404;
-                if (known) await ctx.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(page!));
-                ctx.Response.Close();
-            }
-        });
+        using var server = new LocalPageServer(Pages);
+        string host = server.Host;
         Environment.SetEnvironmentVariable("HG_CPU_SPEC_HOSTS", $"{host};{host}");
         try
         {
@@ -82,7 +62,6 @@ public class CpuBoostOnlineLookupTests
         finally
         {
             Environment.SetEnvironmentVariable("HG_CPU_SPEC_HOSTS", null);
-            listener.Stop();
         }
     }
 
