@@ -76,7 +76,7 @@ namespace HG_CPU_Validator
                 {
                     L1DataKB     = 32, L1InstKB = 32,
                     L2KB         = 1024, L3KB = 32768,
-                    ExpectAvx2   = true, ExpectAvx512 = false,
+                    ExpectAvx2   = true, ExpectAvx512 = true,
                 };
             }
 
