@@ -82,10 +82,11 @@ internal static class MemoryWmiDecoder
 
     internal static string InferDdrTypeEx(uint speedMhz, bool isRowOfChips, uint voltageMv)
     {
-        // Row of chips, or a voltage of 1.05–1.20 V, means LPDDR. For example, 1100 mV at 3200
-        // gives LPDDR4. Otherwise, 3200 at 1350 mV reaches the 2133 threshold and gives DDR4.
+        // Row of chips, or a reported voltage up to 1.10 V (1.05 V from 4800, where DDR5 runs at
+        // 1.10 V), means LPDDR. For example, 1100 mV at 3200 gives LPDDR4 and 1100 mV at 5600
+        // gives DDR5. Otherwise, 3200 at 1200 mV reaches the 2133 threshold and gives DDR4.
         double v = voltageMv / 1000.0;
-        if (isRowOfChips || (v >= 1.05 && v <= 1.20))
+        if (isRowOfChips || (v > 0 && v <= (speedMhz >= 4800 ? 1.05 : 1.10)))
         {
             return speedMhz >= 4800 ? "LPDDR5" : "LPDDR4";
         }
