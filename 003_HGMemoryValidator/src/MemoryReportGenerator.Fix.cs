@@ -25,6 +25,7 @@ namespace HG_Memory_Validator
             // recheck banner further down, so changing this also changes which of those appear.
             bool hasFail = summary.AnyFraud;
             bool hasWarn = summary.FailCells > 0
+                           || summary.AnyFraud
                            || summary.PatternRecheckSuggested
                            || preDiag.CapacityMismatch
                            || preDiag.TypeMismatch
