@@ -33,6 +33,10 @@ namespace HG_Memory_Validator
             bool hasWarn  =
                 (summary.FailCells > 0
                 || summary.PatternRecheckSuggested
+                || summary.FlakyCells > 0
+                || summary.CapacityFraud
+                || summary.TypeFraud
+                || (summary.IsInspectorLinked && summary.SpecFraud)
                 || preDiag.CapacityMismatch
                 || preDiag.TypeMismatch
                 || summary.TestAllocationFailed);
