@@ -599,17 +599,17 @@ namespace HG_Memory_Validator
         private static string DecodeFormFactor(uint code, string memoryType)
         {
             // Code 12 is treated as onboard only when the decoded type is LPDDR. Otherwise it is
-            // shown as needing confirmation.
+            // shown as SO-DIMM.
             if (code == 12u)
             {
                 if (memoryType == null || !memoryType.StartsWith("LPDDR"))
-                    return "不明（要確認）";
+                    return "SO-DIMM";
                 return "オンボード（Row of Chips）";
             }
             switch (code)
             {
                 case 8: return "DIMM";
-                case 13: return "SO-DIMM";
+                case 13: return "SRIMM";
                 default: return "不明";
             }
         }
@@ -755,21 +755,33 @@ namespace HG_Memory_Validator
         }
 
         /// <summary>
-        /// A cell with exactly one failure among at least one pass is retried once with the first
-        /// pattern. Pass index 99 gives the Random pattern a seed no normal pass uses. A successful
-        /// retry converts that failure into a pass, so the cell ends as Pass instead of Flaky.
+        /// A cell with exactly one failure among at least one pass is retried with the first
+        /// pattern and then with every pattern. Pass index 99 gives the Random pattern a seed no
+        /// normal pass uses. Only when every retry succeeds is that failure converted into a pass,
+        /// so the cell ends as Pass instead of Flaky.
         /// </summary>
         private void RecheckBorderlineCells(List<TestRegion> regions, int cellsPerRegion, TestPattern pattern, List<MemoryCellResult> cells, CancellationToken ct)
         {
             for (int i = 0; i < cells.Count; i++)
             {
                 var cell = cells[i];
-                if (cell.FailCount == 1 && cell.PassCount >= 1 && TestSingleCell(regions, cellsPerRegion, i, pattern, 99, ct))
+                if (cell.FailCount == 1 && cell.PassCount >= 1 && TestSingleCell(regions, cellsPerRegion, i, pattern, 99, ct)
+                    && RecheckPassesAllPatterns(regions, cellsPerRegion, i, ct))
                 {
                     cell.FailCount--;
                     cell.PassCount++;
                 }
             }
+        }
+
+        private bool RecheckPassesAllPatterns(List<TestRegion> regions, int cellsPerRegion, int cellIndex, CancellationToken ct)
+        {
+            foreach (TestPattern p in Enum.GetValues(typeof(TestPattern)))
+            {
+                if (!TestSingleCell(regions, cellsPerRegion, cellIndex, p, 0, ct)) return false;
+                if (!TestSingleCell(regions, cellsPerRegion, cellIndex, p, 99, ct)) return false;
+            }
+            return true;
         }
 
         /// <summary>
@@ -1248,13 +1260,16 @@ namespace HG_Memory_Validator
         }
 
         /// <summary>
-        /// LPDDR5 and DDR5 share one range. LPDDR4 is tested before DDR4 because of the substring
-        /// overlap. Unrecognised types pass.
+        /// LPDDR5 is tested before DDR5 with its own upper bound, as the LPDDR5 label also covers
+        /// LPDDR5X at 8533. LPDDR4 is tested before DDR4 because of the substring overlap.
+        /// Unrecognised types pass.
         /// </summary>
         private static bool IsClockValidForType(string memType, int clockMHz)
         {
             string t = memType.ToUpperInvariant();
-            if (t.Contains("LPDDR5") || t.Contains("DDR5"))
+            if (t.Contains("LPDDR5"))
+                return clockMHz >= 3200 && clockMHz <= 8533;
+            if (t.Contains("DDR5"))
                 return clockMHz >= 3200 && clockMHz <= 8400;
             if (t.Contains("LPDDR4"))
                 return clockMHz >= 1600 && clockMHz <= 4266;
