@@ -146,7 +146,7 @@ namespace HG_Memory_Validator
         /// Capacity and type mismatches found only in pre-diagnosis are not included; the report
         /// adds them to its own warning check instead.
         /// </summary>
-        public bool           AnyFraud      => CapacityFraud || TypeFraud || PatternFraud || SpecFraud || TestAllocationFailed;
+        public bool           AnyFraud      => CapacityFraud || TypeFraud || PatternFraud || BandwidthFraud || SpecFraud || TestAllocationFailed;
         /// <summary>
         /// The report does not read this; it builds its own warning test from FailCells, mismatches
         /// and allocation failure.
