@@ -143,7 +143,8 @@ namespace HG_Memory_Validator
         {
             // A fail count is included here only for completeness: the red branch below checks it
             // first, so this flag decides amber versus green only when no cell failed.
-            bool isWarning = _preDiag.CapacityMismatch || _preDiag.TypeMismatch || _summary.FailCells > 0 || _summary.PatternRecheckSuggested || _summary.TestAllocationFailed;
+            bool isWarning = _preDiag.CapacityMismatch || _preDiag.TypeMismatch || _summary.FailCells > 0 || _summary.PatternRecheckSuggested || _summary.TestAllocationFailed
+                || _summary.CapacityFraud || _summary.TypeFraud || _summary.FlakyCells > 0 || (_summary.IsInspectorLinked && _summary.SpecFraud);
 
             // Branch order sets precedence: any failed cell gives the red verdict even when
             // capacity or type warnings also exist; any other warning gives amber; only a fully
