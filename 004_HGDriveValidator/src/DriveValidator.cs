@@ -713,8 +713,17 @@ namespace HG_Drive_Validator
                     chunkSize, FileOptions.WriteThrough | FileOptions.Asynchronous))
                 {
                     // Preallocates the band file to its full window so probe writes land inside an
-                    // already-sized file rather than extending it.
-                    fs.SetLength(bandWindow);
+                    // already-sized file rather than extending it. A band that cannot be presized
+                    // is skipped and its points are reported as NoSpace.
+                    try
+                    {
+                        fs.SetLength(bandWindow);
+                    }
+                    catch (IOException)
+                    {
+                        bandIndex++;
+                        continue;
+                    }
 
                     // Only wide mode passes a fill size; the sequential fill writes real data at
                     // the head of the band before the random probes overwrite parts of it.
@@ -963,7 +972,7 @@ namespace HG_Drive_Validator
 
                 try
                 {
-                    byte[] readData = await File.ReadAllBytesAsync(path, ct);
+                    byte[] readData = await Task.Run(() => ReadFileUnbuffered(path), ct);
                     byte[] readHash;
                     using (var sha = SHA256.Create())
                     {
@@ -1293,7 +1302,12 @@ namespace HG_Drive_Validator
             var sw = Stopwatch.StartNew();
             for (int i = 0; i < blockCount; i++)
             {
-                WriteFile(hWrite, writeBuf, (uint)bufSize, out _, IntPtr.Zero);
+                if (!WriteFile(hWrite, writeBuf, (uint)bufSize, out _, IntPtr.Zero))
+                {
+                    int err = Marshal.GetLastWin32Error();
+                    CloseHandle(hWrite);
+                    throw new Win32Exception(err);
+                }
             }
             // Flushing before the timer stops counts the device write time, not just the time to
             // hand data to the cache.
@@ -1518,6 +1532,36 @@ namespace HG_Drive_Validator
             }
 
             return false;
+        }
+
+        private static byte[] ReadFileUnbuffered(string path)
+        {
+            IntPtr h = CreateFile(path, GENERIC_READ, FILE_SHARE_NONE, IntPtr.Zero,
+                OPEN_EXISTING, FILE_FLAG_NO_BUFFERING | FILE_FLAG_SEQUENTIAL, IntPtr.Zero);
+            if (h == INVALID_HANDLE_VALUE)
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            const int chunk = 1024 * 1024;
+            IntPtr raw = Marshal.AllocHGlobal(chunk + 4096);
+            try
+            {
+                IntPtr aligned = new IntPtr((raw.ToInt64() + 4095) & ~4095L);
+                var data = new byte[FULL_BLOCK_BYTES];
+                int total = 0;
+                while (total < data.Length &&
+                       ReadFileAligned(h, aligned, chunk, out uint n, IntPtr.Zero) && n > 0)
+                {
+                    int copy = (int)Math.Min(n, (uint)(data.Length - total));
+                    Marshal.Copy(aligned, data, total, copy);
+                    total += copy;
+                }
+                Array.Resize(ref data, total);
+                return data;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(raw);
+                CloseHandle(h);
+            }
         }
 
         private static byte[] ComputeSha256(byte[] data)
