@@ -10,6 +10,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
@@ -381,7 +382,8 @@ TxtSmartWear.Text    = !string.IsNullOrWhiteSpace(_summary.SsdHealthHeadline)
 
     /// <summary>
     /// Builds a self-contained page with inline CSS that mirrors the window's sections in the same
-    /// order. Summary strings are written into the markup as they are.
+    /// order. The drive line, the row values and the reason texts are HTML-encoded; the other
+    /// summary strings are written into the markup as they are.
     /// </summary>
     private string BuildHtmlReport()
     {
@@ -400,9 +402,10 @@ TxtSmartWear.Text    = !string.IsNullOrWhiteSpace(_summary.SsdHealthHeadline)
             : _summary.SpotRecheckSuggested ? "#EF9F27" : "#5DCAA5";
         bool capMeasured  = _summary.DeclaredGbFromModel > 0;
         bool speedMeasured = _summary.ActualSpeedMBs > 0;
-        // This measured test requires both hours and written data, and does not count the
-        // power-cycle figure that the window's version of this test also accepts.
-        bool smartMeasured = _summary.SmartPowerHours > 0 && _summary.SmartTotalWriteGB > 0;
+        // This measured test matches the window's version: both hours and written data, or any
+        // power-cycle figure.
+        bool smartMeasured = (_summary.SmartPowerHours > 0 && _summary.SmartTotalWriteGB > 0)
+            || _summary.SmartPowerCycles > 0;
         bool smartHasText  = !string.IsNullOrWhiteSpace(_summary.SmartStatus);
         bool showReport    = _summary.SpotTotal > 0;
 
@@ -430,7 +433,7 @@ TxtSmartWear.Text    = !string.IsNullOrWhiteSpace(_summary.SsdHealthHeadline)
             var drive = string.IsNullOrWhiteSpace(_summary.DriveLetter) ? "—" : _summary.DriveLetter + ":";
             var model = string.IsNullOrWhiteSpace(_summary.Model) ? "—" : _summary.Model;
             var iface = string.IsNullOrWhiteSpace(_summary.Interface) ? "—" : _summary.Interface;
-            sb.AppendLine($"<p>対象ドライブ：{drive}　型番：{model}　接続：{iface}</p>");
+            sb.AppendLine($"<p>対象ドライブ：{WebUtility.HtmlEncode(drive)}　型番：{WebUtility.HtmlEncode(model)}　接続：{WebUtility.HtmlEncode(iface)}</p>");
         }
         sb.AppendLine($"<div class='verdict'>{overallTitle}</div>");
         // The recheck sentence is added only when the summary's AnyFraud flag is false. It uses
@@ -497,12 +500,14 @@ TxtSmartWear.Text    = !string.IsNullOrWhiteSpace(_summary.SsdHealthHeadline)
             }, recheckSuggested: _summary.SmartSuspicious);
 
         // Operator precedence matters in the OK text: the + binds tighter than ?:, so the coverage
-        // suffix is appended only to the all-passed wording, never to the pass/tested wording.
+        // suffix is appended only to the non-recheck wording, never to the pass/tested wording.
         AppendSection($"④ {_summary.SpotModeLabel}",
             _summary.SpotFraud, showReport,
             _summary.SpotRecheckSuggested
                 ? $"✔ {_summary.SpotPass} / {_summary.SpotPass + _summary.SpotFail} か所は正常に読み書きできました"
-                : "✔ 全テスト点で正常に読み書きできました" +
+                : (_summary.SpotNoSpace > 0
+                    ? $"✔ 実施した {_summary.SpotPass} か所は正常です"
+                    : "✔ 全テスト点で正常に読み書きできました") +
                     (_summary.SpotCoveragePercent > 0
                         ? $"（空きの約 {_summary.SpotCoveragePercent:F0}% をサンプル検査・フルスキャンではありません）"
                         : ""),
@@ -572,7 +577,7 @@ TxtSmartWear.Text    = !string.IsNullOrWhiteSpace(_summary.SsdHealthHeadline)
         {
             sb.AppendLine($"<h2>{title}</h2><div class='card'>");
             foreach (var (label, value) in rows)
-                sb.AppendLine($"<div class='row'><span class='label'>{label}</span><span class='val'>{value}</span></div>");
+                sb.AppendLine($"<div class='row'><span class='label'>{label}</span><span class='val'>{WebUtility.HtmlEncode(value)}</span></div>");
 
             // The not-measured case is checked first, so a section with no data shows its note
             // even if its mismatch flag is set. The full-scan section passes true because it is
@@ -580,11 +585,11 @@ TxtSmartWear.Text    = !string.IsNullOrWhiteSpace(_summary.SsdHealthHeadline)
             if (!measured)
                 sb.AppendLine($"<p class='neutral'>{unmeasuredNote}</p>");
             else if (fraud)
-                sb.AppendLine($"<div class='reason'><b>なぜ分かるか</b><br>{reason.Replace("\n", "<br>")}</div>");
+                sb.AppendLine($"<div class='reason'><b>なぜ分かるか</b><br>{WebUtility.HtmlEncode(reason).Replace("\n", "<br>")}</div>");
             else if (recheckSuggested)
             {
                 sb.AppendLine($"<p class='ok'>{ok}</p>");
-                sb.AppendLine($"<div class='note'><b>わかりやすい説明</b><br>{reason.Replace("\n", "<br>")}</div>");
+                sb.AppendLine($"<div class='note'><b>わかりやすい説明</b><br>{WebUtility.HtmlEncode(reason).Replace("\n", "<br>")}</div>");
             }
             else
                 sb.AppendLine($"<p class='ok'>{ok}</p>");
