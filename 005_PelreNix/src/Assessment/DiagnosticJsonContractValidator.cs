@@ -1138,7 +1138,8 @@ public static class DiagnosticJsonContractValidator
         string propertyName,
         out JsonElement value)
     {
-        if (element.TryGetProperty(propertyName, out value)
+        if (element.ValueKind == JsonValueKind.Object
+            && element.TryGetProperty(propertyName, out value)
             && value.ValueKind != JsonValueKind.Null)
         {
             return true;
