@@ -25,7 +25,7 @@ public static class DiagnosticReportDisplayTextResolver
     /// to local time, and the offset is not printed.
     /// </summary>
     public static string FormatReportDateTime(DateTimeOffset value)
-        => value.ToString("yyyy年M月d日 HH:mm", CultureInfo.CurrentCulture);
+        => value.ToString("yyyy年M月d日 HH:mm", CultureInfo.InvariantCulture);
 
     /// <summary>
     /// An unlisted kind shows its enum name instead of Japanese text.
