@@ -36,11 +36,21 @@ internal static class DiagnosticReportTimestampParser
             return true;
         }
 
-        // When there is a time part, only a '+' or '-' after the T counts, so hyphens in the date
+        // When there is a time part, only a '+' or '-' after the T (or space) counts, so hyphens in the date
         // are not taken as an offset. A value ending T10:00:00+09:00 passes; one ending T10:00:00
         // fails.
         var timeStart = textValue.IndexOf('T');
-        for (var i = timeStart >= 0 ? timeStart + 1 : 0; i < textValue.Length; i++)
+        if (timeStart < 0)
+        {
+            timeStart = textValue.IndexOf(' ');
+        }
+
+        if (timeStart < 0)
+        {
+            return false;
+        }
+
+        for (var i = timeStart + 1; i < textValue.Length; i++)
         {
             var character = textValue[i];
             if (character is '+' or '-')
