@@ -125,8 +125,8 @@ public static class HardwareAssessmentDiffLogger
             FailureReason     = $"{exception.GetType().Name}: {exception.Message}",
             EvaluatedAt       = DateTimeOffset.Now
         };
-        // No invariant check runs here. A write error returns false without invoking
-        // WriteFailureCallback.
+        // No invariant check runs here. A write error invokes WriteFailureCallback and returns
+        // false.
         try
         {
             WriteLine(Serialize(entry));
@@ -134,6 +134,7 @@ public static class HardwareAssessmentDiffLogger
         }
         catch
         {
+            WriteFailureCallback?.Invoke(entry);
             return false;
         }
     }
