@@ -86,7 +86,7 @@ internal static class SmartStateMapper
 
     private static bool IsAcquiredSmartStatus(string status) =>
         status == "正常" || status == "要確認" || status == "注意" || status == "危険"
-        || status == "Caution" || status == "Bad";
+        || status == "Good" || status == "Caution" || status == "Bad";
 
     private static bool IsExplicitUnsupportedStatus(string status) =>
         status.Contains("非対応", StringComparison.Ordinal)
