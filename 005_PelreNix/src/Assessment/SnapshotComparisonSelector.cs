@@ -124,14 +124,18 @@ public sealed class SnapshotComparisonSelector
 
             // The selectedDocument null check keeps the first valid candidate in order. Later
             // valid candidates are still evaluated and listed but never replace it. The document
-            // is taken from the candidate's preloaded read result.
+            // is taken from the candidate's preloaded read result, or read again when there is none.
             if (selectedDocument is null
-                && evaluation.RejectionReason == SnapshotCandidateRejectionReason.ValidCandidate
-                && candidate.ReadResult?.V2Document is not null)
+                && evaluation.RejectionReason == SnapshotCandidateRejectionReason.ValidCandidate)
             {
-                selectedDocument = candidate.ReadResult.V2Document;
-                selectedPath = candidate.SourcePath;
-                selectedFields = evaluation.AvailableComparableFields;
+                SnapshotV2Document? candidateDocument = candidate.ReadResult?.V2Document
+                    ?? _readService.Read(candidate.SourcePath).V2Document;
+                if (candidateDocument is not null)
+                {
+                    selectedDocument = candidateDocument;
+                    selectedPath = candidate.SourcePath;
+                    selectedFields = evaluation.AvailableComparableFields;
+                }
             }
         }
 
