@@ -214,14 +214,13 @@ public sealed class SnapshotIdentityPepperStore
                        bufferSize: 256,
                        FileOptions.WriteThrough))
             {
+                // Marks the temp file as created by this call as soon as it exists, so the finally
+                // block removes it on every exit, a failed write included, until the rename succeeds.
+                temporaryCreated = true;
                 byte[] utf8Bytes = Encoding.UTF8.GetBytes(pepperText);
                 temporaryStream.Write(utf8Bytes, 0, utf8Bytes.Length);
                 temporaryStream.Flush(flushToDisk: true);
             }
-
-            // Marks the temp file as created by this call, so the finally block removes it on
-            // every exit until the rename succeeds.
-            temporaryCreated = true;
 
             try
             {
