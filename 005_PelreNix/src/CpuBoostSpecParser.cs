@@ -517,7 +517,7 @@ internal static class CpuBoostSpecParser
 		}
 
 		var configMatches = IntelConfigurableTdpRegex.Matches(text);
-		if (configMatches.Count > 0)
+		if (configMatches.Count > 0 && !amdRange.Success)
 		{
 			var values = configMatches
 				.Select(m => int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture))
