@@ -158,9 +158,9 @@ internal static class CpuOfficialSpecInference
         var c = code.ToUpperInvariant();
 
         // N 系列低功耗（Alder/Raptor 系 N）
-        if (Regex.IsMatch(c, @"^N\d{3,4}[A-Z]?$", RegexOptions.CultureInvariant))
+        if (Regex.IsMatch(c, @"^N\d{3}[A-Z]?$", RegexOptions.CultureInvariant))
         {
-            // Only N100 and N200 get the 6 W, Q1 2023 figures. Any other N code with three or four
+            // Only N100 and N200 get the 6 W, Q1 2023 figures. Any other N code with three
             // digits and an optional letter is fixed at 15 W, Q1 2022.
             var tiny = c is "N100" or "N200";
             return new InferredSpec
@@ -172,8 +172,8 @@ internal static class CpuOfficialSpecInference
             };
         }
 
-        // Four-digit N codes were already taken by the pattern above, so only N followed by five
-        // digits arrives here. These get a 10 W default with a 10–15 W range.
+        // Three-digit N codes were already taken by the pattern above, so N followed by four or
+        // five digits is handled here. These get a 10 W default with a 10–15 W range.
         if (Regex.IsMatch(c, @"^N\d{4,5}$", RegexOptions.CultureInvariant))
         {
             return new InferredSpec
@@ -309,11 +309,11 @@ internal static class CpuOfficialSpecInference
         }
 
         // Tiger Lake 低電壓 G7
-        if (c.Length == 5 && char.IsDigit(c[0]))
+        if (c.Length is 5 or 6 && char.IsDigit(c[0]))
         {
-            // Only five-character codes that begin with a digit and fit no earlier rule reach
+            // Only five- or six-character codes that begin with a digit and fit no earlier rule reach
             // here. A final G or 7 gives the MobileU figures with Q3 2020.
-            var last = c[4];
+            var last = c[^1];
             if (last == 'G' || last == '7')
             {
                 return MobileU(2020, 3);
