@@ -1043,9 +1043,11 @@ internal static class CpuTemperatureReader
     {
         try
         {
-            foreach (ManagementObject obj in
-                new ManagementObjectSearcher(@"root\WMI", "SELECT CurrentTemperature FROM MSAcpi_ThermalZoneTemperature").Get())
+            using var searcher = new ManagementObjectSearcher(@"root\WMI", "SELECT CurrentTemperature FROM MSAcpi_ThermalZoneTemperature");
+            using var results = searcher.Get();
+            foreach (ManagementObject obj in results)
             {
+                using var objScope = obj;
                 var raw = obj["CurrentTemperature"];
                 if (raw is null) continue;
                 // Subtracts 273.2 K in tenths, then divides by ten. For example, a raw value of
@@ -1074,11 +1076,13 @@ internal static class CpuTemperatureReader
     {
         try
         {
-            var searcher = new ManagementObjectSearcher(
+            using var searcher = new ManagementObjectSearcher(
                 "SELECT CurrentReading FROM Win32_TemperatureProbe");
+            using var results = searcher.Get();
             int count = 0;
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject obj in results)
             {
+                using var objScope = obj;
                 count++;
                 var val = obj["CurrentReading"];
                 if (val is null) continue;
