@@ -104,7 +104,7 @@ internal static class FleaMarketAssessmentResolver
     private static string? FormatAssessmentLine(HardwareAssessmentItem item)
     {
         if (item.Code.StartsWith("validator.drive.", StringComparison.Ordinal) &&
-            item.Description.Contains("電源投入回数", StringComparison.Ordinal))
+            item.Description?.Contains("電源投入回数", StringComparison.Ordinal) == true)
             return "";
         if (!string.IsNullOrWhiteSpace(item.Title))
             return item.Title.Trim();
