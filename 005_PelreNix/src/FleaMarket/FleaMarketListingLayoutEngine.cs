@@ -99,7 +99,7 @@ internal sealed class FleaMarketListingLayoutEngine
       var height = frame.PixelHeight;
       var stride = width * 4;
       var pixels = new byte[stride * height];
-      frame.CopyPixels(pixels, stride, 0);
+      new FormatConvertedBitmap(frame, PixelFormats.Bgra32, null, 0).CopyPixels(pixels, stride, 0);
       ValidatePixelBuffer(pixels, width, height, stride, backgroundTolerance: 24);
    }
 
