@@ -143,9 +143,9 @@ internal static class FleaMarketSpecFormatter
         if (FleaMarketDisplayGuard.TryParseCapacityGb(info.DiskFree, out var freeGb) && freeGb > 0)
             freeLine = $"診断時空き容量：約{freeGb:F0}GB";
 
-        // Elements are returned positionally as capacity line, Windows-recognized capacity note,
-        // then free-space line.
-        return (capacityLine, capacityNote, freeLine);
+        // Elements are returned positionally as capacity line, free-space line, then
+        // Windows-recognized capacity note.
+        return (capacityLine, freeLine, capacityNote);
     }
 
     public static (string? wearLine, string? healthLine, string? warningLine) FormatStorageHealthLines(SystemInfo info)
@@ -200,7 +200,7 @@ internal static class FleaMarketSpecFormatter
     /// <summary>画像出品用のストレージブロック（容量〜電源サイクル）を一箇所で組み立てる。</summary>
     public static ImageStorageLines FormatImageStorageLines(SystemInfo info)
     {
-        var (capacityLine, _, freeLine) = FormatStorage(info);
+        var (capacityLine, freeLine, _) = FormatStorage(info);
         // Reuses the listing free-space line but swaps its "at diagnosis" prefix for a shorter one
         // on the image.
         var freeForImage = freeLine?.Replace("診断時空き容量：", "空き容量：", StringComparison.Ordinal);
