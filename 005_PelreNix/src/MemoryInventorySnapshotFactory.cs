@@ -114,7 +114,7 @@ internal static class MemoryInventorySnapshotFactory
         if (string.IsNullOrWhiteSpace(capacity) || capacity == "未取得")
             return 0;
         var m = Regex.Match(capacity, @"([\d,.]+)\s*(GB|MB|GiB|MiB)", RegexOptions.IgnoreCase);
-        if (!m.Success || !double.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.Float,
+        if (!m.Success || !double.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
                 System.Globalization.CultureInfo.InvariantCulture, out var val))
             return 0;
         var unit = m.Groups[2].Value.ToUpperInvariant();
