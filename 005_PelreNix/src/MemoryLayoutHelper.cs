@@ -167,7 +167,8 @@ internal static class MemoryLayoutHelper
         // Only GB and MB suffixes are matched here. GB values are multiplied by 1024 and rounded,
         // and a zero result returns false.
         var match = Regex.Match(capacity, @"([\d,.]+)\s*(GB|MB)", RegexOptions.IgnoreCase);
-        if (!match.Success || !double.TryParse(match.Groups[1].Value, System.Globalization.NumberStyles.Float,
+        if (!match.Success || !double.TryParse(match.Groups[1].Value,
+                System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
                 System.Globalization.CultureInfo.InvariantCulture, out var value))
         {
             return false;
