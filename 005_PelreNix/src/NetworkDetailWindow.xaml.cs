@@ -130,10 +130,11 @@ public partial class NetworkDetailWindow : Window
                 var p = new ProcessStartInfo();
                 p.FileName = "netsh";
                 p.Arguments = "winhttp reset proxy";
-                p.UseShellExecute = false;
-                p.CreateNoWindow = true;
+                p.UseShellExecute = true;
+                p.WindowStyle = ProcessWindowStyle.Hidden;
                 p.Verb = "runas";
-                Process.Start(p)?.WaitForExit(5000);
+                using var proc = Process.Start(p);
+                proc?.WaitForExit(5000);
             }
             catch { }
 
