@@ -135,8 +135,8 @@ public static class PcIdentityHelper
         if (info is null)
             return Array.Empty<string>();
 
-        // AddStrongSearchTerm applies the blank, 未取得, weak and duplicate filters but not the
-        // placeholder check that AddSearchTerm runs.
+        // AddStrongSearchTerm applies the same blank, 未取得, placeholder, weak and duplicate
+        // filters that AddSearchTerm runs.
         var strong = new List<string>();
         // In fast scan mode the SMBIOS, product, baseboard and asset tag candidates are skipped,
         // leaving only the CPU and BIOS tokens.
@@ -467,6 +467,9 @@ public static class PcIdentityHelper
     private static void AddStrongSearchTerm(string? value, List<string> strong)
     {
         if (string.IsNullOrWhiteSpace(value) || value == "未取得")
+            return;
+
+        if (OfficialSpecLookupService.IsGenericPlaceholder(value))
             return;
 
         if (IsWeakSearchTerm(value))
