@@ -137,8 +137,10 @@ internal static class PcTypeClassifier
         {
             // Every enclosure and every chassis value is checked, and one match is enough.
             using var searcher = new ManagementObjectSearcher("SELECT ChassisTypes FROM Win32_SystemEnclosure");
-            foreach (ManagementObject obj in searcher.Get())
+            using var results = searcher.Get();
+            foreach (ManagementObject obj in results)
             {
+                using var owned = obj;
                 if (obj["ChassisTypes"] is not { } types)
                     continue;
 
