@@ -236,7 +236,7 @@ namespace PelreNix
                 {
                     var psi = new ProcessStartInfo {
                         FileName = "netsh", Arguments = "winhttp reset proxy",
-                        UseShellExecute = false, CreateNoWindow = true, Verb = "runas"
+                        UseShellExecute = true, WindowStyle = ProcessWindowStyle.Hidden, Verb = "runas"
                     };
                     // Process.Start can return null, which the ?. skips. The wait is capped at
                     // 5000 ms, and any start failure is swallowed so the registry change still
@@ -365,11 +365,10 @@ namespace PelreNix
                     {
                         foreach (var hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
                         {
-                            // OpenSubKey yields null for a missing key, skipped by ?.. Opening the
-                            // machine hive for writing can throw without rights; that exception
-                            // ends this item, which is then listed as failed even if a
-                            // current-user value was already removed.
-                            using var key = hive.OpenSubKey(regPath, writable: true);
+                            // OpenWritableIfHasValue yields null for a missing key or value, skipped
+                            // by ?.. A machine key holding the value still throws without rights;
+                            // that ends this item, which is then listed as failed.
+                            using var key = OpenWritableIfHasValue(hive, regPath, item.Name);
                             if (key?.GetValue(item.Name) != null)
                             {
                                 key.DeleteValue(item.Name, throwOnMissingValue: false);
@@ -454,7 +453,7 @@ namespace PelreNix
                     {
                         foreach (var hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
                         {
-                            using var key = hive.OpenSubKey(regPath, writable: true);
+                            using var key = OpenWritableIfHasValue(hive, regPath, item.Name);
                             if (key?.GetValue(item.Name) != null)
                             {
                                 key.DeleteValue(item.Name, throwOnMissingValue: false);
@@ -517,6 +516,13 @@ namespace PelreNix
             if (!string.IsNullOrWhiteSpace(item.DangerReason))
                 return $"・{item.Name}（{item.DangerReason}）";
             return "・" + item.Name;
+        }
+
+        private static RegistryKey? OpenWritableIfHasValue(RegistryKey hive, string path, string name)
+        {
+            // Only a key holding the value is opened for writing, so one without it needs no rights.
+            using var readOnly = hive.OpenSubKey(path);
+            return readOnly?.GetValue(name) != null ? hive.OpenSubKey(path, writable: true) : null;
         }
 
         // 戻る
