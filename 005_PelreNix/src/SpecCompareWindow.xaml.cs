@@ -142,7 +142,7 @@ namespace PelreNix
             var normalActual = actual.ToUpper().Replace(" ", "").Replace("　", "");
             // After upper-casing and removing ASCII and full-width spaces, containment in either
             // direction counts as a match, so 512 GB and 512GB agree.
-            bool exactMatch  = normalActual.Contains(normalInput) || normalInput.Contains(normalActual);
+            bool exactMatch  = ContainsWhole(normalActual, normalInput) || ContainsWhole(normalInput, normalActual);
 
             if (exactMatch)
                 return new SpecCompareItem { Label = "SSD", InputValue = input, ActualValue = actual, Judgment = "一致" };
@@ -184,9 +184,9 @@ namespace PelreNix
                 text.ToUpper().Replace(" ", ""), @"([\d\.]+)(TB|GB)");
             if (!m.Success) return 0;
             if (!double.TryParse(m.Groups[1].Value, out double v)) return 0;
-            // TB values are multiplied by 1024, so 2TB returns 2048. A return of zero makes
+            // TB values are decimal and multiplied by 1000, so 2TB returns 2000. A return of zero makes
             // CompareSsd skip the unit check.
-            return m.Groups[2].Value == "TB" ? v * 1024.0 : v;
+            return m.Groups[2].Value == "TB" ? v * 1000.0 : v;
         }
 
         private static SpecCompareItem CompareItem(string label, string input, string actual)
@@ -200,14 +200,20 @@ namespace PelreNix
 
             var normalInput  = input.ToUpper().Replace(" ", "").Replace("　", "");
             var normalActual = actual.ToUpper().Replace(" ", "").Replace("　", "");
-            // Uses the same space-stripped, upper-cased containment as CompareSsd. For example, an
-            // input of Windows 11 matches an actual Microsoft Windows 11 Pro.
-            bool match = normalActual.Contains(normalInput) || normalInput.Contains(normalActual);
+            // Uses the same space-stripped, upper-cased containment as CompareSsd, whose ends may not
+            // split a number. For example, an input of Windows 11 matches an actual Microsoft
+            // Windows 11 Pro, while 8GB does not match 127.8GB.
+            bool match = ContainsWhole(normalActual, normalInput) || ContainsWhole(normalInput, normalActual);
             return new SpecCompareItem
             {
                 Label = label, InputValue = input, ActualValue = actual,
                 Judgment = match ? "一致" : "差分あり"
             };
+        }
+
+        private static bool ContainsWhole(string text, string part)
+        {
+            return Regex.IsMatch(text, @"(?<![\d\.])" + Regex.Escape(part) + @"(?![\d\.])");
         }
 
         private void BtnBack_Click(object sender, RoutedEventArgs e)
