@@ -52,7 +52,8 @@ internal static class SsdUpgradeAdviceHelper
                 parts.Add("  現在のSSDと同等以上の容量を推奨");
                 // Removing the "M.2 " prefix leaves the length code, so a value such as "M.2 2242"
                 // prints as 2242.
-                parts.Add($"  ※ {m2.Replace("M.2 ", "")} は 2280 より短いため、2280 SSD は物理的に収まりません。");
+                if (int.TryParse(m2.Replace("M.2 ", ""), out var m2Length) && m2Length < 2280)
+                    parts.Add($"  ※ {m2.Replace("M.2 ", "")} は 2280 より短いため、2280 SSD は物理的に収まりません。");
                 parts.Add("  ※ SATA接続のため NVMe SSD は使用できません。");
                 return;
             }
