@@ -120,7 +120,8 @@ internal static class StorageConnectionDisplayResolver
         var wmi = info.DiskInterfaceWmiReport ?? FleaMarketDisplayGuard.SanitizeDisplayValue(info.DiskInterface);
         var user = ResolveUserFacing(info);
         // No note when WMI is missing or already agrees with the user-facing value, ignoring case.
-        if (wmi is null || string.Equals(wmi, user, StringComparison.OrdinalIgnoreCase))
+        if (wmi is null || string.Equals(wmi, "未取得", StringComparison.Ordinal)
+            || string.Equals(wmi, user, StringComparison.OrdinalIgnoreCase))
         {
             return null;
         }
