@@ -278,9 +278,9 @@ public static class UpgradeGuideHelper
         }
         else if (writtenGb > 0 && ssdGbInt > 0)
         {
-            // Example for a 512 GB drive: the upper threshold is 179.2 and the middle one is
-            // 98.56, both compared against written GB.
-            double ratio = ssdGbInt * 0.35; // 容量あたりの経験的TBW目安（小容量ほど相対的に小さくなりがち）
+            // Example for a 512 GB drive: the upper threshold is 179,200 and the middle one is
+            // 98,560, both compared against written GB.
+            double ratio = ssdGbInt * 0.35 * 1000; // 容量あたりの経験的TBW目安（小容量ほど相対的に小さくなりがち）
             if (writtenGb >= ratio)
                 parts.Add("総書き込み量は多めに見えます。動画編集や大容量の入れ替えを日常的に行う場合は、早めの換装を検討してもよいかもしれません");
             else if (writtenGb >= ratio * 0.55)
@@ -372,9 +372,9 @@ public static class UpgradeGuideHelper
 
         p["official_mem_checked"] = "1";
         if (!string.IsNullOrWhiteSpace(info.MemoryOfficialSearchTerm))
-            p["spec_search_term"] = info.MemoryOfficialSearchTerm!;
+            p.TryAdd("spec_search_term", info.MemoryOfficialSearchTerm!);
         if (!string.IsNullOrWhiteSpace(info.MemoryOfficialSearchMethod))
-            p["spec_search_method"] = info.MemoryOfficialSearchMethod!;
+            p.TryAdd("spec_search_method", info.MemoryOfficialSearchMethod!);
 
         // A stored message wins; otherwise a sentence is synthesized only when the spec was found
         // with a capacity, e.g. 32 → 最大32GB.
@@ -402,9 +402,9 @@ public static class UpgradeGuideHelper
 
         p["official_nvme_checked"] = "1";
         if (!string.IsNullOrWhiteSpace(info.OfficialSpecSearchTerm))
-            p["spec_search_term"] = info.OfficialSpecSearchTerm!;
+            p.TryAdd("spec_search_term", info.OfficialSpecSearchTerm!);
         if (!string.IsNullOrWhiteSpace(info.OfficialSpecSearchMethod))
-            p["spec_search_method"] = info.OfficialSpecSearchMethod!;
+            p.TryAdd("spec_search_method", info.OfficialSpecSearchMethod!);
 
         string? summary = !string.IsNullOrWhiteSpace(info.OfficialSpecMessage)
             ? info.OfficialSpecMessage
