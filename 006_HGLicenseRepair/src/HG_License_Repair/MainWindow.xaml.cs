@@ -35,6 +35,8 @@ public partial class MainWindow : Window
         TxtPartialKey.Text  = _status.PartialKey;
         TxtEdition.Text     = _status.Edition;
         TxtOemKey.Text      = _status.HasOemKey ? _status.OemKeyPartial : "見つかりません";
+        _keyVisible         = false;
+        BtnToggleKey.Content = "表示";
 
         // チャンネルの色
         TxtChannel.Foreground = _status.IsKms
