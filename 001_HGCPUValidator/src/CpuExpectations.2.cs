@@ -73,7 +73,7 @@ internal static class CpuExpectations
             return new CpuHardwareExpectation
             {
                 L1DataKB = 32, L1InstKB = 32, L2KB = 1024, L3KB = 32 * 1024,
-                ExpectAvx2 = true, ExpectAvx512 = false,
+                ExpectAvx2 = true, ExpectAvx512 = true,
             };
         }
 
