@@ -2610,8 +2610,9 @@ namespace PelreNix
 
         /// <summary>
         /// Row-of-chips modules: 4267 gives LPDDR5, 3200 gives LPDDR4, 1600 gives LPDDR3, and 0
-        /// gives LPDDR4. Other modules at 1100 mV or less are treated as LPDDR; otherwise 0 gives
-        /// DDR4, 5600 DDR5, 2666 DDR4 and 1600 DDR3.
+        /// gives LPDDR4. Other modules at 1100 mV or less (1050 mV from 4800, where DDR5 runs at
+        /// 1100 mV) are treated as LPDDR; otherwise 0 gives DDR4, 5600 DDR5, 2666 DDR4 and 1600
+        /// DDR3.
         /// </summary>
         private string InferDdrTypeEx(uint speedMHz, bool isRowOfChips, uint voltMv)
         {
@@ -2626,7 +2627,7 @@ namespace PelreNix
                 return "LPDDR4"; // デフォルト
             }
             // 電圧 1.1V以下 → LP系の可能性大
-            if (voltMv > 0 && voltMv <= 1100)
+            if (voltMv > 0 && voltMv <= (speedMHz >= 4800 ? 1050 : 1100))
             {
                 if (speedMHz >= 4267) return "LPDDR5";
                 return "LPDDR4";
