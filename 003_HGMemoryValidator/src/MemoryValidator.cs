@@ -626,17 +626,17 @@ namespace HG_Memory_Validator
         };
 
         /// <summary>
-        /// Row of Chips is shown as onboard only for LPDDR types, otherwise as needing
-        /// confirmation; IsOnboardMemorySlot and the LPDDR note in BuildSummary look for these
-        /// strings, so changing them changes those results.
+        /// Row of Chips is shown as onboard only for LPDDR types, otherwise as SO-DIMM;
+        /// IsOnboardMemorySlot and the LPDDR note in BuildSummary look for these strings, so
+        /// changing them changes those results.
         /// </summary>
         private static string DecodeFormFactor(uint code, string memoryType) => code switch
         {
             // SMBIOS タイプ 17 では 12 = Row of Chips（基板実装）
             12 => memoryType != null && memoryType.StartsWith("LPDDR")
                 ? "オンボード（Row of Chips）"
-                : "不明（要確認）",
-            8 => "DIMM", 13 => "SO-DIMM", _ => "不明"
+                : "SO-DIMM",
+            8 => "DIMM", 13 => "SRIMM", _ => "不明"
         };
 
         /// <summary>
