@@ -1375,13 +1375,16 @@ namespace HG_Memory_Validator
         }
 
         /// <summary>
-        /// Unrecognised types pass. LPDDR5 and DDR5 share one range, while LPDDR4 is tested before
-        /// DDR4 because "LPDDR4" also contains "DDR4". Example: DDR4 at 2666 passes, at 6000 fails.
+        /// Unrecognised types pass. LPDDR5, whose label also covers LPDDR5X at 8533, is tested
+        /// before DDR5 with its own upper bound, and LPDDR4 before DDR4 because "LPDDR4" also
+        /// contains "DDR4". Example: DDR4 at 2666 passes, at 6000 fails.
         /// </summary>
         private static bool IsClockValidForType(string memType, int clockMHz)
         {
             var mt = memType.ToUpperInvariant();
-            if (mt.Contains("LPDDR5") || mt.Contains("DDR5"))
+            if (mt.Contains("LPDDR5"))
+                return clockMHz >= 3200 && clockMHz <= 8533;
+            if (mt.Contains("DDR5"))
                 return clockMHz >= 3200 && clockMHz <= 8400;
             if (mt.Contains("LPDDR4"))
                 return clockMHz >= 1600 && clockMHz <= 4266;
