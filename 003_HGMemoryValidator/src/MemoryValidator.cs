@@ -759,8 +759,9 @@ namespace HG_Memory_Validator
                         }
                     }
                     // After all passes, cells with exactly one failure and at least one pass are
-                    // retried with the first pattern; this precedes the final state loop, so a
-                    // successful retry turns a would-be flaky cell into a pass.
+                    // retried with the first pattern and then every pattern; this precedes the
+                    // final state loop, so a retry passing throughout turns a would-be flaky cell
+                    // into a pass.
                     RecheckBorderlineCells(regions, cellsPerRegion, patternList[0], cells, ct);
                 }
                 catch (Exception ex)
@@ -818,9 +819,13 @@ namespace HG_Memory_Validator
                 if (cell.FailCount != 1 || cell.PassCount < 1)
                     continue;
                 // The first pattern in both mode lists is WalkingBit, whose bytes do not depend on
-                // passIndex; 99 matters only if that order changes. A successful retry moves the
-                // single failure into the pass count.
-                if (TestSingleCell(regions, cellsPerRegion, cellIndex, pattern, passIndex: 99, ct))
+                // passIndex; 99 matters only if that order changes. Every pattern is then retried
+                // at pass 0 and 99, so a failure under a later pattern is retried with it too; only
+                // when all retries succeed does the single failure move into the pass count.
+                if (TestSingleCell(regions, cellsPerRegion, cellIndex, pattern, passIndex: 99, ct)
+                    && Enum.GetValues<TestPattern>().All(p =>
+                        TestSingleCell(regions, cellsPerRegion, cellIndex, p, passIndex: 0, ct)
+                        && TestSingleCell(regions, cellsPerRegion, cellIndex, p, passIndex: 99, ct)))
                 {
                     cell.FailCount--;
                     cell.PassCount++;
