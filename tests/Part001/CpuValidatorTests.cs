@@ -37,6 +37,14 @@ public class CpuValidatorTests
     }
 
     [Fact]
+    public void Zen5Entry_ExpectsAvx512()
+    {
+        var zen5 = new CpuDbEntry { family = 0x1A, name = "Granite Ridge (Ryzen 9000, Zen 5)" };
+
+        Assert.True(CpuExpectations.Resolve(zen5, "AuthenticAMD")?.ExpectAvx512);
+    }
+
+    [Fact]
     public void ShippedDatabase_FindsEntry_WithExpectation()
     {
         var validator = new CpuValidator();
