@@ -32,4 +32,13 @@ public class MemoryInventoryDiffTests
         Assert.Equal("デュアルチャンネル（オンボード・チャンネル分割報告）", MemoryLayoutRules.ResolveRamChannelLabel(2, true));
         Assert.Equal("未取得", MemoryLayoutRules.ResolveRamChannelLabel(0, false));
     }
+
+    [Fact]
+    public void InferDdrType_TellsStandardVoltagesFromLpddr()
+    {
+        Assert.Equal("DDR4", MemoryWmiDecoder.InferDdrTypeEx(3200, false, 1200));
+        Assert.Equal("DDR5", MemoryWmiDecoder.InferDdrTypeEx(5600, false, 1100));
+        Assert.Equal("LPDDR4", MemoryWmiDecoder.InferDdrTypeEx(3200, false, 1100));
+        Assert.Equal("LPDDR5", MemoryWmiDecoder.InferDdrTypeEx(6400, false, 1050));
+    }
 }
