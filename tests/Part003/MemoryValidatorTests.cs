@@ -54,4 +54,16 @@ public class MemoryValidatorTests
         Assert.DoesNotContain("照合上、大きなずれは見つかりませんでした", html);
         Assert.Contains("速度の解釈", html);
     }
+
+    [Fact]
+    public void ReportGenerator_SpecMismatchAlone_GivesAmberSummary()
+    {
+        var summary = new MemoryValidationSummary { TotalCells = 1, PassCells = 1, IsInspectorLinked = true, SpecFraud = true };
+        var cells = new List<MemoryCellResult> { new() { CellIndex = 0, State = CellState.Pass, PassCount = 1 } };
+
+        var html = MemoryReportGenerator.Generate(new MemoryPreDiag(), summary, cells, "クイックチェック");
+
+        Assert.Contains("参考：念のため確認したい項目があります", html);
+        Assert.DoesNotContain("照合上、大きなずれは見つかりませんでした", html);
+    }
 }
