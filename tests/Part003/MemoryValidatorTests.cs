@@ -66,4 +66,16 @@ public class MemoryValidatorTests
         Assert.Contains("参考：念のため確認したい項目があります", html);
         Assert.DoesNotContain("照合上、大きなずれは見つかりませんでした", html);
     }
+
+    [Fact]
+    public void BuildSummary_LinkedLpddr5At8533_HasNoSpecMismatch()
+    {
+        var preDiag = new MemoryPreDiag { Slots = [new MemorySlotInfo { MemoryType = "LPDDR5" }] };
+        var handoff = new MemoryHandoffPayload { MemoryType = "LPDDR5", ClockMHz = 8533 };
+
+        var summary = new MemoryValidator().BuildSummary(preDiag, new List<MemoryCellResult>(), handoff: handoff);
+
+        Assert.True(summary.IsInspectorLinked);
+        Assert.False(summary.SpecFraud, summary.SpecFraudReason);
+    }
 }
