@@ -46,9 +46,10 @@ public partial class ResultWindow
 
         bool hasDeclared = _summary.DeclaredGbFromModel > 0;
         bool hasSpeed    = _summary.ActualSpeedMBs > 0;
-        // In the report, SMART counts as measured from hours+writes or from status; power cycles
-        // alone do not count. The window also accepts cycles alone.
-        bool hasSmart    = _summary.SmartPowerHours > 0 && _summary.SmartTotalWriteGB > 0;
+        // As in the window, SMART counts as measured from hours+writes, from any power-cycle
+        // figure or from status.
+        bool hasSmart    = (_summary.SmartPowerHours > 0 && _summary.SmartTotalWriteGB > 0)
+            || _summary.SmartPowerCycles > 0;
         bool hasStatus   = !string.IsNullOrWhiteSpace(_summary.SmartStatus);
         bool spotMeasured = _summary.SpotTotal > 0;
 
