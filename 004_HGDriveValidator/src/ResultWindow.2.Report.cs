@@ -148,14 +148,17 @@ public partial class ResultWindow
         string spotSectionTitle = $"④ {_summary.SpotModeLabel}";
 
         // In the recheck case the OK text reports pass out of pass+fail. Otherwise it claims all
-        // test points, with the coverage note appended when coverage is above zero.
+        // test points, or only the points run when some were skipped for lack of space, with the
+        // coverage note appended when coverage is above zero.
         AppendCheckSection(sb,
             title: spotSectionTitle,
             fraud: _summary.SpotFraud,
             measured: spotMeasured,
             okText: _summary.SpotRecheckSuggested
                 ? $"✔ {_summary.SpotPass} / {_summary.SpotPass + _summary.SpotFail} か所は正常に読み書きできました"
-                : "✔ 全テスト点で正常に読み書きできました" +
+                : (_summary.SpotNoSpace > 0
+                    ? $"✔ 実施した {_summary.SpotPass} か所は正常です"
+                    : "✔ 全テスト点で正常に読み書きできました") +
                   (_summary.SpotCoveragePercent > 0
                       ? $"（空きの約 {_summary.SpotCoveragePercent:F0}% をサンプル検査・フルスキャンではありません）"
                       : ""),
