@@ -1,4 +1,5 @@
 // ResultWindow's HTML report, built from the summary alone (moved out of the window file so it builds without WPF).
+using System.Net;
 using System.Text;
 
 namespace HG_Drive_Validator;
@@ -239,8 +240,9 @@ public partial class ResultWindow
 
     /// <summary>
     /// Writes one report card: the rows first, then exactly one status block. The precedence is not
-    /// measured, then fault, then recheck, then OK. The reason text is used only in the fault and
-    /// recheck states and is split on LF only.
+    /// measured, then fault, then recheck, then OK. The row values and the reason text are
+    /// HTML-encoded; the reason text is used only in the fault and recheck states and is split on
+    /// LF only.
     /// </summary>
     private static void AppendCheckSection(StringBuilder sb,
         string title, bool fraud, bool measured, string okText, string reason,
@@ -252,7 +254,7 @@ public partial class ResultWindow
 
         foreach (var (label, value) in rows)
         {
-            sb.AppendLine($"<div class='row'><span class='label'>{label}</span><span class='val'>{value}</span></div>");
+            sb.AppendLine($"<div class='row'><span class='label'>{label}</span><span class='val'>{WebUtility.HtmlEncode(value)}</span></div>");
         }
 
         if (!measured)
@@ -261,12 +263,12 @@ public partial class ResultWindow
         }
         else if (fraud)
         {
-            sb.AppendLine($"<div class='reason'><b>なぜ分かるか</b><br>{reason.Replace("\n", "<br>")}</div>");
+            sb.AppendLine($"<div class='reason'><b>なぜ分かるか</b><br>{WebUtility.HtmlEncode(reason).Replace("\n", "<br>")}</div>");
         }
         else if (recheckSuggested)
         {
             sb.AppendLine($"<p class='ok'>{okText}</p>");
-            sb.AppendLine($"<div class='note'><b>わかりやすい説明</b><br>{reason.Replace("\n", "<br>")}</div>");
+            sb.AppendLine($"<div class='note'><b>わかりやすい説明</b><br>{WebUtility.HtmlEncode(reason).Replace("\n", "<br>")}</div>");
         }
         else
         {
