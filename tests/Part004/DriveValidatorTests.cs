@@ -74,6 +74,25 @@ public class DriveValidatorTests
     }
 
     [Fact]
+    public void HtmlReport_AgreesWithTheWindowOnSkippedPointsAndSmartHistory()
+    {
+        var drive = new DriveCandidate
+        {
+            DriveLetter = "T", DriveRoot = Path.GetTempPath(), TotalBytes = 500_107_862_016,
+            SmartPowerHours = 1200, SmartPowerCycles = 300
+        };
+        var spots = Enumerable.Range(0, 1000)
+            .Select(i => new SpotResult { CellIndex = i % 1024, State = i < 900 ? CellState.Pass : CellState.NoSpace })
+            .ToList();
+
+        var html = new ResultWindow(new DriveValidator().BuildSummary(drive, spots, null)).Html;
+
+        Assert.Contains("実施した 900 か所は正常です", html);
+        Assert.DoesNotContain("全テスト点で正常に読み書きできました", html);
+        Assert.Contains("参考情報として、大きな不自然さは見つかりませんでした。", html);
+    }
+
+    [Fact]
     public void BadFullScanBlock_MarksFullScanMismatch()
     {
         var drive = new DriveCandidate { DriveRoot = Path.GetTempPath(), TotalBytes = 500_107_862_016 };
