@@ -65,6 +65,15 @@ public class CpuBoostOnlineLookupTests
         }
     }
 
+    [Fact]
+    public void AmdConfigurableTdpRange_KeepsBothEnds()
+    {
+        Assert.True(CpuBoostSpecParser.TryParseOfficialSpec(
+            "<html><body><div>Default TDP 28W</div><div>Configurable TDP 15W - 30W</div></body></html>",
+            out var defaultTdp, out var minTdp, out var maxTdp, out _));
+        Assert.Equal((28, 15, 30), (defaultTdp, minTdp, maxTdp));
+    }
+
     private static async Task<(CpuBoostResolution, SystemInfo)> Resolve(string cpuName)
     {
         var info = new SystemInfo { CpuName = cpuName };
