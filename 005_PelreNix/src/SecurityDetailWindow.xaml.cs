@@ -241,7 +241,8 @@ namespace PelreNix
                     // Process.Start can return null, which the ?. skips. The wait is capped at
                     // 5000 ms, and any start failure is swallowed so the registry change still
                     // counts as done.
-                    Process.Start(psi)?.WaitForExit(5000);
+                    using var proc = Process.Start(psi);
+                    proc?.WaitForExit(5000);
                 }
                 catch { }
                 MessageBox.Show(
