@@ -33,4 +33,11 @@ public class OfficialSpecLookupTests
         Assert.Equal(64, memory.MaxCapacityGb);
         Assert.Equal("Latitude 5420", info.OfficialSpecSearchTerm);
     }
+
+    [Fact]
+    public void BroadSearchTerms_SkipAPlaceholderModel()
+    {
+        var info = new SystemInfo { PcModel = "Default string", CpuName = "Intel(R) Core(TM) i5-8250U CPU @ 1.60GHz" };
+        Assert.Equal([PcIdentityHelper.ExtractCpuModelToken(info.CpuName)!], PcIdentityHelper.BuildBroadSearchTerms(info, fastScan: false));
+    }
 }
