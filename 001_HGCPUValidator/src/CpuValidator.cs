@@ -294,8 +294,7 @@ public class CpuValidator
                 // Intel 物理コア数: Leaf 0BH Type=2 (Core レベル論理プロセッサ数) を優先
                 uint maxLeaf = CpuIdHelper.Call(0, 0).Eax;
                 int coreLevelLogical = 0;  // Type=1: コアあたりの論理プロセッサ数 (threads per core)
-                int logicalFromLevel2 = 0; // Type=2 が使えない場合のフォールバック用
-                int socketCoreProduct = 0;
+                int logicalFromLevel2 = 0; // Type=2: コアレベルの論理プロセッサ数
                 if (maxLeaf >= 0xB)
                 {
                     for (uint sub = 0; sub < 8; sub++)
@@ -307,11 +306,7 @@ public class CpuValidator
                         int levelProc = (int)(ebxB & 0xFFFF);
                         // Type=1: 1 物理コアあたりのスレッド数、Type=2: コアレベルの論理プロセッサ数
                         if (levelType == 1) coreLevelLogical = levelProc;
-                        if (levelType == 2)
-                        {
-                            socketCoreProduct = levelProc;
-                            logicalFromLevel2 = levelProc; // Type=2 も保持
-                        }
+                        if (levelType == 2) logicalFromLevel2 = levelProc;
                     }
                 }
                 // Leaf0BLogical holds the type 2 (core level) count. Leaf 0xB is read only when
@@ -320,10 +315,10 @@ public class CpuValidator
                 data.Leaf0BLogical = logicalFromLevel2;
 
                 // Type=2 の論理プロセッサ数を Type=1 のスレッド数で割って物理コア数を推定
-                if (socketCoreProduct > 0 && coreLevelLogical > 0)
-                    data.PhysicalCores = socketCoreProduct / coreLevelLogical;
-                else if (socketCoreProduct > 0)
-                    data.PhysicalCores = socketCoreProduct;
+                if (logicalFromLevel2 > 0 && coreLevelLogical > 0)
+                    data.PhysicalCores = logicalFromLevel2 / coreLevelLogical;
+                else if (logicalFromLevel2 > 0)
+                    data.PhysicalCores = logicalFromLevel2;
 
                 // Type=2 が取得できない場合: Leaf 4 からフォールバック（WMI で上書きされる前提）
                 if (data.PhysicalCores <= 0)
