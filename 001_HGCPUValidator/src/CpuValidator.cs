@@ -574,9 +574,9 @@ public class CpuValidator
             return item;
         }
 
-        var raw2 = raw.BrandString;
-        var upper = raw2.ToUpperInvariant();
-        item.RawValue = raw2;
+        var brand = raw.BrandString;
+        var upper = brand.ToUpperInvariant();
+        item.RawValue = brand;
 
         // Intel ES判定: 汎用表記的な書き方（末尾に '0000' がある場合も含む）
         bool intelGenericBrand = Regex.IsMatch(upper,
@@ -603,7 +603,7 @@ public class CpuValidator
             item.Severity = "Notice";
             item.Description =
                 "CPUの内部名称が、量産前サンプル（ES/QS）に見られる汎用表記になっています。\n\n" +
-                $"  読み取った内部名称：「{raw2}」\n\n" +
+                $"  読み取った内部名称：「{brand}」\n\n" +
                 "※参考情報です。環境やチップの段階によってこの表記になることがあります。\n" +
                 "表示内容のみを根拠に交渉や問い合わせを行わないでください。";
         }
