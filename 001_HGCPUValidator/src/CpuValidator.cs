@@ -1533,16 +1533,16 @@ public class CpuValidator
         // example, 500 counts over 2 seconds = 25000 Kops/sec.
         result.SingleThreadScore = singleCount * 100.0 / sw.Elapsed.TotalSeconds;
 
-        int physic = Math.Max(1, trustedCores);
-        int logic = Environment.ProcessorCount;
+        int taskCount = Math.Max(1, trustedCores);
+        int logicalProcessors = Environment.ProcessorCount;
         // The task count is limited to the logical processor count when the adopted core count
         // exceeds twice that value.
-        if (physic > logic * 2) physic = logic;
+        if (taskCount > logicalProcessors * 2) taskCount = logicalProcessors;
 
         long mtTotal = 0;
-        var tasks = new Task[physic];
+        var tasks = new Task[taskCount];
         sw = Stopwatch.StartNew();
-        for (int i = 0; i < physic; i++)
+        for (int i = 0; i < taskCount; i++)
         {
             tasks[i] = Task.Run(() =>
             {
@@ -1570,7 +1570,7 @@ public class CpuValidator
 
         result.BenchDescription =
             $"シングルスレッド性能：{result.SingleThreadScore:F0} Kops/sec\n" +
-            $"マルチスレッド性能：{result.MultiThreadScore:F0} Kops/sec（並列度{physic}）\n\n" +
+            $"マルチスレッド性能：{result.MultiThreadScore:F0} Kops/sec（並列度{taskCount}）\n\n" +
             "【測定条件】\n" +
             "  演算内容：64bit整数の線形合同法（LCG）\n" +
             "  演算種別：整数のみ（浮動小数点・SIMDなし）\n" +
