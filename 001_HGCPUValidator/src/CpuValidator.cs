@@ -1592,10 +1592,10 @@ public class CpuValidator
         {
             // This depends on the exact title and RawValue text set in RunActualClockCheck.
             // Renaming either changes the summary.
-            bool hasBenchmark = result.Items.Any(i => i.Title == "推定動作クロックの確認" &&
-                                                       i.Status == ValidationStatus.Info &&
-                                                       i.RawValue.Contains("基準クロック比", StringComparison.Ordinal));
-            if (hasBenchmark)
+            bool hasClockReference = result.Items.Any(i => i.Title == "推定動作クロックの確認" &&
+                                                            i.Status == ValidationStatus.Info &&
+                                                            i.RawValue.Contains("基準クロック比", StringComparison.Ordinal));
+            if (hasClockReference)
             {
                 result.OverallStatus = ValidationStatus.Info;
                 result.SummaryTitle = "参考情報があります";
