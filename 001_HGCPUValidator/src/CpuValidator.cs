@@ -1284,7 +1284,6 @@ public class CpuValidator
         }
         catch
         {
-            clockCounter = null;
         }
 
         try
@@ -1295,7 +1294,6 @@ public class CpuValidator
         }
         catch
         {
-            perfCounter = null;
         }
 
         var item = new ValidationItem
