@@ -1,6 +1,6 @@
 /*
- * Types CpuValidator, CpuExpectations and CpuReportGenerator use but no file defined; written from
- * their callers with only the members used.
+ * The validation status and hypervisor type enums, and the cache sizes and AVX2/AVX-512 support
+ * expected for one CPU generation.
  */
 namespace HG_CPU_Validator
 {
