@@ -4,9 +4,8 @@
  * input.
  */
 using System;
-using HG_CPU_Validator;
 
-  namespace HG_CPU_Validator
+namespace HG_CPU_Validator
 {
     // 引き継ぎデータ（HGCVHandoffData）を表示用の文字列に整える。
     internal static class CpuHandoffDisplayHelper
