@@ -23,7 +23,7 @@ internal static class MemoryWmiDecoder
             smbiosCode = parsed;
         }
 
-        string ddrLabel = smbiosCode switch
+        return smbiosCode switch
         {
             18 => "DDR",
             19 => "DDR2",
@@ -49,8 +49,6 @@ internal static class MemoryWmiDecoder
                 _ => "不明",
             },
         };
-
-        return ddrLabel;
     }
 
     internal static string DecodeFormFactor(uint formFactorCode, string memoryType, bool inspectorStyle = false)
