@@ -198,8 +198,7 @@ public static class MemoryInventoryCollector
 
     private static string NormalizeManufacturer(string? raw)
     {
-        var value = NormalizeOptional(raw);
-        return value == "未取得" ? "未取得" : value;
+        return NormalizeOptional(raw);
     }
 
     /// <summary>
