@@ -335,7 +335,7 @@ namespace HG_Drive_Validator
 
         private void ApplyFullScanRecommendation(DriveCandidate d)
         {
-            var (recommend, reason, locked) =
+            var (recommend, reason, optional) =
                 DriveValidator.EvaluateFullScanRecommendation(d);
 
             // When the full scan is recommended, the panel stays visible even if nothing is
@@ -344,10 +344,10 @@ namespace HG_Drive_Validator
             {
                 PanelFullRecommend.Visibility = Visibility.Visible;
                 TxtFullRecommend.Text = reason;
-                // If the recommendation is locked or the box is already ticked, ChkFull is left
+                // If the recommendation is optional or the box is already ticked, ChkFull is left
                 // alone. A box the user unticked gets re-ticked here only on the next drive
                 // selection.
-                if (!locked && ChkFull.IsChecked != true)
+                if (!optional && ChkFull.IsChecked != true)
                 {
                     // This uses a 5% tolerance in decimal bytes, unlike the 8% GiB check in the
                     // pre-diagnosis. For example, 128 GB declared against 120e9 bytes is a 6.25%
