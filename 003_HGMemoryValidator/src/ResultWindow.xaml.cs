@@ -286,16 +286,16 @@ namespace HG_Memory_Validator
             bool patFail           = _summary.FailCells > 0;
             bool patFlaky          = _summary.FlakyCells > 0;
             bool allocFailed       = _summary.TestAllocationFailed;
-            // This holds a percentage of installed memory, not GiB, capped at 100. Example: 12 GiB
+            // This holds a percentage of installed memory, capped at 100. Example: 12 GiB
             // tested of 16 GiB installed gives 75. It stays 0 when either byte count is 0, which
             // avoids dividing by zero.
-            double installedGiB    = _preDiag.TotalInstalledBytes > 0 && _summary.TestedBytes > 0
+            double coveragePctOfInstalled = _preDiag.TotalInstalledBytes > 0 && _summary.TestedBytes > 0
                 ? Math.Min(100.0, _summary.TestedBytes / (double)_preDiag.TotalInstalledBytes * 100.0)
                 : 0.0;
             // The coverage line is left out entirely when CoveragePercent is 0, so the stats text
             // then starts with the cell count.
             string coverageLine = _summary.CoveragePercent > 0
-                ? $"検査範囲：搭載メモリの約 {installedGiB:F0}%／空きメモリの約 {_summary.CoveragePercent:F0}%（{_summary.TestWindowGiB:F1} GiB・{_summary.BandCount} 検査領域）\n"
+                ? $"検査範囲：搭載メモリの約 {coveragePctOfInstalled:F0}%／空きメモリの約 {_summary.CoveragePercent:F0}%（{_summary.TestWindowGiB:F1} GiB・{_summary.BandCount} 検査領域）\n"
                 : "";
             string stats = $"{coverageLine}テスト単位数：{_summary.TotalCells}　"
                          + $"正常：{_summary.PassCells}　"
@@ -348,7 +348,7 @@ namespace HG_Memory_Validator
                 TxtPatTitle.Foreground = (System.Windows.Media.Brush)FindResource("GreenBrush");
                 TxtPatDesc.Text        = "すべてのパターンテストが正常に完了しました。"
                     + (_summary.CoveragePercent > 0
-                        ? $"\n\n搭載メモリの約 {installedGiB:F0}%（空きの約 {_summary.CoveragePercent:F0}%）を {_summary.BandCount} 検査領域に分けて検査しました（各領域は最大 {_summary.TotalCells} テスト単位）。"
+                        ? $"\n\n搭載メモリの約 {coveragePctOfInstalled:F0}%（空きの約 {_summary.CoveragePercent:F0}%）を {_summary.BandCount} 検査領域に分けて検査しました（各領域は最大 {_summary.TotalCells} テスト単位）。"
                         : "");
             }
         }
