@@ -1349,7 +1349,7 @@ namespace HG_Drive_Validator
         // ユーティリティ
         // ====================================================
 
-        private static long[] GenerateRandomOffsets(RandomNumberGenerator rng, long driveBytes, int count)
+        private static long[] GenerateRandomOffsets(RandomNumberGenerator rng, long maxSpan, int count)
         {
             var offsets = new long[count];
             var buf = new byte[8];
@@ -1357,9 +1357,9 @@ namespace HG_Drive_Validator
             {
                 rng.GetBytes(buf);
                 ulong val = BitConverter.ToUInt64(buf, 0);
-                // Modulo keeps each offset in [0, driveBytes); the caller passes a band span of at
+                // Modulo keeps each offset in [0, maxSpan); the caller passes a band span of at
                 // least one block, so the divisor is never zero.
-                offsets[i] = (long)(val % (ulong)driveBytes);
+                offsets[i] = (long)(val % (ulong)maxSpan);
             }
             return offsets;
         }
