@@ -201,19 +201,19 @@ namespace HG_Drive_Validator
         {
             // The same three estimates are recomputed on every option change. They depend only on
             // the drive, not on which options are selected.
-            string quickKey = DriveValidator.EstimateQuickCheckDuration(d);
-            string wideKey = DriveValidator.EstimateWideSpotDuration(d);
-            string fullKey = DriveValidator.EstimateFullScanDuration(d);
+            string quickDuration = DriveValidator.EstimateQuickCheckDuration(d);
+            string wideDuration = DriveValidator.EstimateWideSpotDuration(d);
+            string fullDuration = DriveValidator.EstimateFullScanDuration(d);
 
             bool wide = RbWide.IsChecked == true;
             bool full = ChkFull.IsChecked == true;
 
             string spotText = wide
-                ? $"ワイドスポット（{wideKey}）"
-                : $"クイックチェック（{quickKey}）";
+                ? $"ワイドスポット（{wideDuration}）"
+                : $"クイックチェック（{quickDuration}）";
 
             string planText = full
-                ? $"{spotText} ＋ フルスキャン（{fullKey}）"
+                ? $"{spotText} ＋ フルスキャン（{fullDuration}）"
                 : spotText;
 
             // 目安所要時間のカード直下とフッター行の両方に同じ要約を出す
@@ -245,13 +245,13 @@ namespace HG_Drive_Validator
 
         private void UpdateScanTimeLabels(DriveCandidate d)
         {
-            string quickKey = DriveValidator.EstimateQuickCheckDuration(d);
-            string wideKey = DriveValidator.EstimateWideSpotDuration(d);
-            string fullKey = DriveValidator.EstimateFullScanDuration(d);
+            string quickDuration = DriveValidator.EstimateQuickCheckDuration(d);
+            string wideDuration = DriveValidator.EstimateWideSpotDuration(d);
+            string fullDuration = DriveValidator.EstimateFullScanDuration(d);
 
-            RunQuickTitle.Text = $"クイックチェック（推奨・{quickKey}）";
-            RunWideTitle.Text = $"ワイドスポット（{wideKey}）";
-            RunFullTitle.Text = $"フルスキャン（最終確認・{fullKey}）";
+            RunQuickTitle.Text = $"クイックチェック（推奨・{quickDuration}）";
+            RunWideTitle.Text = $"ワイドスポット（{wideDuration}）";
+            RunFullTitle.Text = $"フルスキャン（最終確認・{fullDuration}）";
 
             string mbSource = d.BenchReadMBs > 0
                 ? $"読み込み実測 {d.BenchReadMBs:F0} MB/s をもとに見積もっています"
