@@ -1266,13 +1266,13 @@ namespace HG_Memory_Validator
                 // reported as onboard are not.
                 if (!string.IsNullOrEmpty(handoff.FormFactor))
                 {
-                    bool invIsLpddr = inspMemType.Contains("LPDDR");
-                    bool invIsOnboard = handoff.FormFactor.Contains("オンボード") || handoff.FormFactor == "12";
-                    bool invIsDIMM = handoff.FormFactor.Contains("DIMM");
+                    bool inspIsLpddr = inspMemType.Contains("LPDDR");
+                    bool inspIsOnboard = handoff.FormFactor.Contains("オンボード") || handoff.FormFactor == "12";
+                    bool inspIsDimm = handoff.FormFactor.Contains("DIMM");
 
-                    if (invIsLpddr && invIsDIMM)
+                    if (inspIsLpddr && inspIsDimm)
                         mismatches.Add("FormFactor不一致: LPDDRはオンボードのはずがDIMMと報告");
-                    if (!invIsLpddr && invIsOnboard)
+                    if (!inspIsLpddr && inspIsOnboard)
                     {
                         if (inspMemType.Contains("DDR4") || inspMemType.Contains("DDR5"))
                             mismatches.Add("FormFactor不一致: DDR4/DDR5はDIMMのはずがオンボードと報告");
