@@ -30,21 +30,21 @@ internal static class MemoryHandoffLoader
             }
 
             var json    = File.ReadAllText(jsonPath, Encoding.UTF8);
-            var hjson   = JsonSerializer.Deserialize<MemoryHandoffPayload>(json);
+            var payload = JsonSerializer.Deserialize<MemoryHandoffPayload>(json);
 
-            if (hjson is null)
+            if (payload is null)
             {
                 error = "引き渡しデータを読み取れませんでした。";
                 return null;
             }
 
-            if (hjson.SchemaVersion >= 2 && hjson.Inventory.Slots.Count > 0)
-                return hjson;
+            if (payload.SchemaVersion >= 2 && payload.Inventory.Slots.Count > 0)
+                return payload;
 
             // A valid v2 payload without slots also reaches this point and is downgraded to schema
             // 1.
-            if (MemoryHandoffPayload.IsValid(hjson))
-                return UpgradeLegacyPayload(hjson);
+            if (MemoryHandoffPayload.IsValid(payload))
+                return UpgradeLegacyPayload(payload);
 
             error = "JSON ファイルが見つからないか、規格情報が空です。";
             return null;
