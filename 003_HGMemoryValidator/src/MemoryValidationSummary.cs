@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace HG_Memory_Validator
 {
-// Older copies of the PipModels.cs classes (built from PipModels.cs); only MemoryValidationSummary below is built here.
+// Older copies of the MemoryValidatorModels.cs classes (built from MemoryValidatorModels.cs); only MemoryValidationSummary below is built here.
 #if HGMV_OLD_MODELS
     // ================================================================
     // スロット単位のメモリ情報（ファームウェア報告）
