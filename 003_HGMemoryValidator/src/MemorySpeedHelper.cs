@@ -56,7 +56,6 @@ namespace HG_Memory_Validator
         internal static double TheoryBandwidthGBs(string memType, int operationalMtPerSec)
         {
             if (operationalMtPerSec <= 0) return 0;
-            memType.ToUpperInvariant();
             double bytesPerTransfer = 8;
             return operationalMtPerSec * bytesPerTransfer / 1000.0;
         }
