@@ -304,7 +304,7 @@ namespace HG_Memory_Validator
             long want = mode switch
             {
                 MemoryTestMode.Quick => Math.Max(RESERVE_BYTES, (long)(usableBytes * 0.12)),
-                MemoryTestMode.Wide => Math.Max((long)(512L * 1024 * 1024), (long)(usableBytes * 0.25)),
+                MemoryTestMode.Wide => Math.Max(512L * 1024 * 1024, (long)(usableBytes * 0.25)),
                 MemoryTestMode.Detail => (long)(usableBytes * 0.88),
                 _ => usableBytes / 2
             };
@@ -417,12 +417,12 @@ namespace HG_Memory_Validator
             var perBand = windowBytes / bandCount;
             var minForRegion = MIN_CELL_BYTES * (GRID_CELLS / bandCount);
             var desired = Math.Max(perBand, minForRegion);
-            var maxPerRegion = Math.Min((long)(int.MaxValue - 1024 * 1024), Math.Max(minForRegion, usableBytes / bandCount));
+            var maxPerRegion = Math.Min(int.MaxValue - 1024 * 1024, Math.Max(minForRegion, usableBytes / bandCount));
             var regionSize = Math.Min(desired, maxPerRegion);
             var regions = new List<TestRegion>(bandCount);
 
             // .NET配列のサイズ上限（約2 GiB）を超えないよう、各領域のサイズを制限して確保する。
-            var chunkSize = (int)Math.Min(regionSize, (long)int.MaxValue);
+            var chunkSize = (int)Math.Min(regionSize, int.MaxValue);
             for (var i = 0; i < bandCount; i++)
             {
                 // From the second region on, a forced blocking full collection and a finalizer
@@ -1177,7 +1177,7 @@ namespace HG_Memory_Validator
             {
                 // Without run info, tested bytes are estimated as tested cells times the 4 KiB
                 // minimum, so 1024 tested cells report 4 MiB.
-                s.TestedBytes = (long)(cells.Count(c => c.PassCount > 0 || c.FailCount > 0) * MIN_CELL_BYTES);
+                s.TestedBytes = cells.Count(c => c.PassCount > 0 || c.FailCount > 0) * MIN_CELL_BYTES;
             }
 
             s.IsInspectorLinked = IsValidInspectorHandoff(handoff);
