@@ -206,7 +206,7 @@ public partial class ValidationWindow : Window
         _spotEventCount++;
         // Forces a flush at 1,000 events or more even off a 16-boundary, so the final count shows
         // without waiting.
-        bool flush = _spotEventCount >= 1000;
+        bool flush = _spotEventCount >= SPOT_TOTAL;
         if (_spotEventCount % SPOT_UI_BATCH != 0 && !flush) return;
         FlushSpotUi();
     }
