@@ -123,11 +123,11 @@ namespace HG_Drive_Validator
                 int hi = Math.Max(lo, (int)Math.Ceiling(maxMinutes));
                 return lo < hi ? $"{lo}〜{hi}分" : $"約{hi}分";
             }
-            double lo2 = minMinutes / 60.0;
-            double hi2 = maxMinutes / 60.0;
-            int h1 = Math.Max(1, (int)Math.Floor(lo2));
-            int h2 = Math.Max(h1, (int)Math.Ceiling(hi2));
-            return h1 < h2 ? $"{h1}〜{h2}時間" : $"約{h2}時間";
+            double hMin = minMinutes / 60.0;
+            double hMax = maxMinutes / 60.0;
+            int loH = Math.Max(1, (int)Math.Floor(hMin));
+            int hiH = Math.Max(loH, (int)Math.Ceiling(hMax));
+            return loH < hiH ? $"{loH}〜{hiH}時間" : $"約{hiH}時間";
         }
 
         public static string EstimateQuickCheckDuration(DriveCandidate drive)
