@@ -782,9 +782,9 @@ namespace HG_Drive_Validator
             {
                 for (int k = 0; k < SPOT_COUNT; k++)
                 {
-                    var fake = new SpotResult { CellIndex = k % 1024, ByteOffset = 0, State = CellState.NoSpace };
-                    results.Add(fake);
-                    SpotProgress?.Invoke(fake);
+                    var noSpace = new SpotResult { CellIndex = k % 1024, ByteOffset = 0, State = CellState.NoSpace };
+                    results.Add(noSpace);
+                    SpotProgress?.Invoke(noSpace);
                 }
                 StatusChanged?.Invoke("サンプル検査完了（空き領域不足）");
                 return results;
@@ -851,9 +851,9 @@ namespace HG_Drive_Validator
             // space ran low, so the total stays 1000.
             for (int k = allProbes.Count; k < SPOT_COUNT; k++)
             {
-                var fake = new SpotResult { CellIndex = k % 1024, ByteOffset = 0, State = CellState.NoSpace };
-                results.Add(fake);
-                SpotProgress?.Invoke(fake);
+                var noSpace = new SpotResult { CellIndex = k % 1024, ByteOffset = 0, State = CellState.NoSpace };
+                results.Add(noSpace);
+                SpotProgress?.Invoke(noSpace);
             }
 
             var finishLabel = LastSpotMode == SpotCheckMode.Wide ? "ワイドスポット完了" : "クイックチェック完了";
