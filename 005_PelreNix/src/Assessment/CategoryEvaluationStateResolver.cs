@@ -61,7 +61,7 @@ public static class CategoryEvaluationStateResolver
             HasAnyBenchmarkValue(info),
             AllBenchmarksUnavailable(info));
 
-    // 以下 Availability 系は ViewModel の実フィールドのみを入力とする（§7.2）。
+    // 以下 Availability 系は ViewModel の実フィールドのみを入力とする。
     public static SectionAvailability ResolveWindowsAvailability(SystemInfo info)
         => ResolveAvailability(
             HasAnyValue(info.OsName, info.OsBuild, info.BiosVersion, info.OsInstallDate, info.LastBoot, info.Uptime),

@@ -133,7 +133,6 @@ public sealed class DiagnosticCsvRenderResult
 
 /// <summary>
 /// 保存済み診断の集計 CSV と項目別 CSV を UTF-8 BOM / CRLF のドキュメントへ描画する。
-/// 列仕様は task 04 §2.4 を参照する。
 /// </summary>
 public static class DiagnosticCsvReportRenderer
 {
@@ -235,7 +234,7 @@ public static class DiagnosticCsvReportRenderer
         // rather than null.
         var snapshotId = model.ReportMetadata.SnapshotId ?? string.Empty;
 
-        // §2.4 列順 1〜13 に対応する行を編成する。
+        // 列順 1〜13 に対応する行を編成する。
         AppendReportItemRows(rows, model.ConfirmationItems, sourceKind, snapshotId, text);
         AppendReportItemRows(rows, model.UnconfirmedItems, sourceKind, snapshotId, text);
         AppendReportItemRows(rows, model.InformationalItems, sourceKind, snapshotId, text);

@@ -18,7 +18,7 @@ using PelreNix.Reporting;
 namespace PelreNix.Assessment;
 
 /// <summary>
-/// W15-H-002〜W15-I-009: Live セッション・保存済み<c>.hgd</c> の顧客向け統合モデル作成とエクスポートの共有経路。
+/// Live セッション・保存済み<c>.hgd</c> の顧客向け統合モデル作成とエクスポートの共有経路。
 /// 埋め込み<see cref="CustomerReportPipelineResult"/> は参照しない（<see cref="ScanAssessmentContext.CustomerReport"/> は破棄）。
 /// </summary>
 public static class DiagnosticReportExportOrchestrator

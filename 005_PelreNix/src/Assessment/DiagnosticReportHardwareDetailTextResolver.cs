@@ -16,12 +16,12 @@ using System.Linq;
 namespace PelreNix.Assessment;
 
 /// <summary>
-/// W15-O-004〜W15-O-010: hardware-detail 側の Gold 投入値の表示名・説明文。
+/// hardware-detail 側の Gold 投入値の表示名・説明文。
 /// <c>ReportText</c> に触れず、<c>W7_REPORT_JA</c> の文言と <c>label_key_ja</c> を正規源泉で上書きする。
 /// </summary>
 internal static class DiagnosticReportHardwareDetailTextResolver
 {
-    // W15-I-005: hardware-detail に投入する表示名の正規源泉（Gold types.py と一致）
+    // hardware-detail に投入する表示名の正規源泉（Gold types.py と一致）
     public const string CodeWmiReportedClock = "hardware.clock.wmi_reported";
     public const string CodeOfficialBaseClock = "hardware.clock.official_base";
     public const string CodeOfficialBoostClock = "hardware.clock.official_boost";
@@ -120,7 +120,7 @@ internal static class DiagnosticReportHardwareDetailTextResolver
     public const string SmartReportStatusDescription =
         "ストレージが報告したSMART情報です。レポートの総合判定とは別の情報です。";
 
-    // W15-R: Go の summary カテゴリ／hardware-detail ラベル一覧と一致させる
+    // Go の summary カテゴリ／hardware-detail ラベル一覧と一致させる
     public static readonly string[] LegacySmartSectionLabels =
     {
         "SMART温度",
@@ -132,7 +132,7 @@ internal static class DiagnosticReportHardwareDetailTextResolver
         "SMART状態",
     };
 
-    // W15-U-001: Go の _SMART_DETAIL_CODES ＋ TBW と一致させる（SupportingMetric alternate は q000072 のみで SSD 見出し行は不明のため除外）
+    // Go の _SMART_DETAIL_CODES ＋ TBW と一致させる（SupportingMetric alternate は q000072 のみで SSD 見出し行は不明のため除外）
     public static readonly string[] RefreshedSmartDetailCodes =
     {
         "hardware.ssd.temperature",

@@ -18,7 +18,7 @@ using System.Text.Json.Serialization;
 namespace PelreNix.Assessment;
 
 /// <summary>
-/// Step 45-1 side-by-side diff logger.
+/// Side-by-side diff logger.
 /// Writes assessment_diff.log (JSON Lines) for side-by-side comparison of
 /// legacy summary string vs new status/items/confirmations.
 ///
@@ -146,7 +146,7 @@ public static class HardwareAssessmentDiffLogger
         Exception exception)
         => TryLogAssessmentFailure(scanTraceId, sessionId, exception);
 
-    // ── Step 47-3: HardwareAssessmentResult Invariant Checks (forwarded to entry rules) ──
+    // ── HardwareAssessmentResult Invariant Checks (forwarded to entry rules) ──
 
     internal static void ValidateResultInvariant(HardwareAssessmentResult result)
     {

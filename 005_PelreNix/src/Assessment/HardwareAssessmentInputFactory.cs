@@ -82,7 +82,7 @@ public static class HardwareAssessmentInputFactory
             return RequiredItemAcquisitionState.Satisfied;
 
         // OS volume name without a verified PhysicalDrive link — do not call it Unsatisfied (would create
-        // a Step 49A false positive). Missing identification is tracked in the incompleteness inventory.
+        // a false positive). Missing identification is tracked in the incompleteness inventory.
         if (state.OsVolumeAcquired && !state.SystemDriveLinked)
             return RequiredItemAcquisitionState.NotEvaluated;
 

@@ -10,7 +10,7 @@ using System.Linq;
 using PelreNix;
 
 /// <summary>
-/// Hardware-scoped category filter for hardware assessment (Step 46-1).
+/// Hardware-scoped category filter for hardware assessment.
 ///
 /// Hardware categories only: Hardware, Temperature, Memory, Battery, Storage.
 /// Win.Spec / Software / Performance / Unknown are excluded.

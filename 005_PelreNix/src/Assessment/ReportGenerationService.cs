@@ -15,7 +15,7 @@ using System.Linq;
 namespace PelreNix.Assessment;
 
 /// <summary>
-/// 診断レポートの統合生成サービス。設計書 §14。
+/// 診断レポートの統合生成サービス。
 /// </summary>
 public sealed class ReportGenerationService
 {
@@ -35,7 +35,7 @@ public sealed class ReportGenerationService
     }
 
     /// <summary>
-    /// レポートを生成して指定ディレクトリに保存する。設計書 §14.1。
+    /// レポートを生成して指定ディレクトリに保存する。
     /// </summary>
     public ReportGenerationResult GenerateAndSave(DiagnosticReportGenerationRequest request)
     {
@@ -261,7 +261,7 @@ public sealed class ReportGenerationService
     }
 
     /// <summary>
-    /// 形式ごとの結果から部分成功を含む総合状態を集約する。設計書 §14.3。
+    /// 形式ごとの結果から部分成功を含む総合状態を集約する。
     /// </summary>
     internal static ReportGenerationResult Aggregate(IReadOnlyList<ReportFileResult> files, ReportSourceKind sourceKind)
     {
@@ -404,7 +404,7 @@ public sealed class ReportGenerationService
 }
 
 /// <summary>
-/// 形式ごとの保存結果。設計書 §14.2。
+/// 形式ごとの保存結果。
 /// </summary>
 public sealed class ReportFileResult
 {
@@ -438,7 +438,7 @@ public sealed class ReportFileResult
 }
 
 /// <summary>
-/// レポート生成の総合結果。設計書 §14.3。
+/// レポート生成の総合結果。
 /// </summary>
 public sealed class ReportGenerationResult
 {
@@ -480,7 +480,6 @@ public sealed class ReportGenerationResult
 
 /// <summary>
 /// 診断レポート生成要求の共通基底。
-/// 設計書 §21.2 / ホスティング設計 v4 §19.3.5。
 /// </summary>
 public class DiagnosticReportGenerationRequest
 {
@@ -510,6 +509,6 @@ public class DiagnosticReportGenerationRequest
 }
 
 /// <summary>
-/// Live モードの現在測定情報からレポートを生成する要求。設計書 §21.2。
+/// Live モードの現在測定情報からレポートを生成する要求。
 /// </summary>
 public sealed class LiveReportGenerationRequest : DiagnosticReportGenerationRequest;

@@ -14,14 +14,14 @@ namespace PelreNix.Assessment;
 
 /// <summary>
 /// 診断項目 Code から、日英レポート用の判定項目名・説明の
-/// ReportTextKey を解決するカタログ（文言リソース化計画書 v4 §6.11）。
+/// ReportTextKey を解決するカタログ。
 ///
 /// 項目名・説明は保存済みレポートデータ（JSON Details）の内容であり、判定ロジック
 /// 本体（ReportAssessmentAdapter 等）は日本語 Title/Description/Actions を生成し続ける。
 /// 本カタログはレポート出力直前（レンダラー・プレビュー API）で Code から解決するための
 /// 表示用カタログに過ぎず、Code・Severity・RawValue・日本語 Actions の算出には一切影響しない。
 ///
-/// 整合性検証は ReportLocalizationContractValidator が担う（§6.11.4）。未登録 Code は
+/// 整合性検証は ReportLocalizationContractValidator が担う。未登録 Code は
 /// TryGetKeys が false を返し、呼び出し側は既存の英字 identifier 補完ロジックへ落とす。
 /// ルールパック可変 Code は接頭辞キーで補完する。
 /// </summary>
@@ -62,7 +62,7 @@ internal static class ReportLocalizedAssessmentCatalog
 
     /// <summary>
     /// Code が完全一致キー（ExactKeys）または既知のルールパック接頭辞に該当するとき、
-    /// 対応する項目名・説明の ReportTextKey ペアを返す（文言リソース化計画書 v4 §6.11.3）。
+    /// 対応する項目名・説明の ReportTextKey ペアを返す。
     /// 該当しなければ false を返し、titleKey / descriptionKey は Report_TitleSuffix を入れる。
     /// </summary>
     public static bool TryGetKeys(string code, out ReportTextKey titleKey, out ReportTextKey descriptionKey)
@@ -87,8 +87,8 @@ internal static class ReportLocalizedAssessmentCatalog
     }
 
     /// <summary>
-    /// ルールパック可変 Code 群を接頭辞で対応キーに解決する
-    /// （文言リソース化計画書 v4 §3.6.6）。_mixed 接頭辞を最初に判定する。
+    /// ルールパック可変 Code 群を接頭辞で対応キーに解決する。
+    /// _mixed 接頭辞を最初に判定する。
     /// </summary>
     private static bool TryGetPrefixKeys(string code, out ReportTextKey titleKey, out ReportTextKey descriptionKey)
     {
@@ -131,12 +131,12 @@ internal static class ReportLocalizedAssessmentCatalog
     }
 
     /// <summary>
-    /// 項目名を解決する（HTML/CSV/PDF/Preview 共通の単一経路。文言リソース化計画書 v4 §6.11.3）。
+    /// 項目名を解決する（HTML/CSV/PDF/Preview 共通の単一経路）。
     ///
     /// 判定不能メモリ上限説明は、保存済み入力・保存済み結果（Title/Description が
-    /// 保存時確定文言を持つ）を再利用するため、本カタログの解決より先に保存値を返す
-    /// （§6.11.2 固定規則1,2）。未知 Code で Title が構造キー以外の非空値ならそれを返し、
-    /// 英字ジェネリック化を防ぐ（サニタイズ v2 §9.2）。
+    /// 保存時確定文言を持つ）を再利用するため、本カタログの解決より先に保存値を返す。
+    /// 未知 Code で Title が構造キー以外の非空値ならそれを返し、
+    /// 英字ジェネリック化を防ぐ。
     /// </summary>
     public static string ResolveTitle(IDiagnosticReportTextResolver resolver, DiagnosticReportItem item)
     {
@@ -170,7 +170,7 @@ internal static class ReportLocalizedAssessmentCatalog
     }
 
     /// <summary>
-    /// 項目の説明文（Description）を解決する（項目名解決と同一方針。計画書 v4 §6.11）。
+    /// 項目の説明文（Description）を解決する（項目名解決と同一方針）。
     /// </summary>
     public static string ResolveDescription(IDiagnosticReportTextResolver resolver, DiagnosticReportItem item)
     {

@@ -10,8 +10,8 @@ namespace PelreNix.Assessment;
 
 /// <summary>
 /// レポート出力直前で、プレースホルダー語・項目説明を
-/// 言語別の ReportTextKey に解決するカタログ（文言リソース化計画書 v4 §6.10.7,
-/// ホスティング設計 v4 §4.11/§4.12）。保存時には出力言語で文言を焼き込まない。
+/// 言語別の ReportTextKey に解決するカタログ。
+/// 保存時には出力言語で文言を焼き込まない。
 /// </summary>
 internal static class ReportLocalizedDisplayValueCatalog
 {
@@ -53,10 +53,8 @@ internal static class ReportLocalizedDisplayValueCatalog
 
     /// <summary>
     /// プレースホルダー語を言語別文言へ解決し、該当しなければ元の文字列をそのまま返す。
-    /// HTML/CSV/PDF/JSON/ブラウザプレビューの全レンダラー共通の出力値文言経路
-    /// （文言リソース化計画書 v5 §5.11・ホスティング設計 v4 §19.3.3）。
-    /// 出力値補完は「出力時」のみ行い、保存値には補完値を保存しない
-    /// （ホスティング設計 v4 §18 A-4 / §19.3.10）。
+    /// HTML/CSV/PDF/JSON/ブラウザプレビューの全レンダラー共通の出力値文言経路。
+    /// 出力値補完は「出力時」のみ行い、保存値には補完値を保存しない。
     /// </summary>
     public static string ResolveDisplayValue(IDiagnosticReportTextResolver resolver, string? value)
     {
@@ -68,8 +66,8 @@ internal static class ReportLocalizedDisplayValueCatalog
     }
 
     /// <summary>
-    /// 保存済み詳細の説明文（Description）を言語別文言へ解決する
-    /// （文言リソース化計画書 v4 §6.9.3）。Legacy. Code 接頭辞 → 固定日本語説明の完全一致 →
+    /// 保存済み詳細の説明文（Description）を言語別文言へ解決する。
+    /// Legacy. Code 接頭辞 → 固定日本語説明の完全一致 →
     /// Code に対応する説明キー → 旧診断形式の説明 の優先順。部分一致・テンプレート化を行わない。
     /// </summary>
     public static string ResolveDescription(IDiagnosticReportTextResolver resolver, DiagnosticHardwareDetailItem item, bool isLegacyProfile)

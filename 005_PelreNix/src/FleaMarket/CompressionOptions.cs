@@ -10,7 +10,7 @@
 namespace PelreNix.FleaMarket;
 
 /// <summary>
-/// フリマ画像の段階的圧縮設定（Issue #370 是正版）。
+/// フリマ画像の段階的圧縮設定。
 /// 短縮表記は行わず、フォントを段階的に縮小するフォールバックで運用する。
 /// </summary>
 internal readonly record struct CompressionOptions(

@@ -7,7 +7,7 @@
 namespace PelreNix.FleaMarket;
 
 /// <summary>
-/// split 用の緩い圧縮設定（Issue #411）。
+/// split 用の緩い圧縮設定。
 /// 文字は常時可読を維持しつつ、情報密度を制御するための同じレコード構造体。
 /// ForTier で 0〜4 のみ定義。
 /// </summary>
