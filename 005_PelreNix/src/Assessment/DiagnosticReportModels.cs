@@ -634,8 +634,8 @@ public sealed class DiagnosticReportModel
                 $"Unsupported source/profile pair: {sourceKind}/{reportProfile}.");
         // Only schema version 2 is accepted. Metadata built with version 1 passes its own
         // constructor, because that only needs a positive value, but fails here.
-        if (reportMetadata.ReportSchemaVersion != 2)
-            throw new ArgumentException("ReportSchemaVersion must match the Step 4C constant.", nameof(reportMetadata));
+        if (reportMetadata.ReportSchemaVersion != DiagnosticReportModelConstants.ReportSchemaVersion)
+            throw new ArgumentException("ReportSchemaVersion must match DiagnosticReportModelConstants.ReportSchemaVersion.", nameof(reportMetadata));
 
         reportMetadata = reportMetadata ?? throw new ArgumentNullException(nameof(reportMetadata));
         assessmentSummary = assessmentSummary ?? throw new ArgumentNullException(nameof(assessmentSummary));
