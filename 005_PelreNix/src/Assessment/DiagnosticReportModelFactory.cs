@@ -181,14 +181,14 @@ public static class DiagnosticReportModelFactory
         // The assessment's evaluation time fills both timestamp slots. GeneratedAt comes from the
         // caller, so the two times can differ.
         var metadata = new DiagnosticReportMetadata(
-            2,
+            DiagnosticReportModelConstants.ReportSchemaVersion,
             ReportSourceKind.LiveSession,
             ReportProfile.FullDiagnosticReport,
             assessmentSnapshot.EvaluatedAt,
             input.GeneratedAt,
             "新方式",
             assessmentSnapshot.EvaluatedAt,
-            1,
+            DiagnosticReportModelConstants.AssessmentModelVersion,
             input.AppVersion);
 
         // Consistency warnings are only computed on the live path. The snapshot path uses the
@@ -245,7 +245,7 @@ public static class DiagnosticReportModelFactory
 
         // Only schema version 2 is accepted. Any other value fails as UnsupportedSnapshot rather
         // than InvalidInput.
-        if (document.SchemaVersion != 2)
+        if (document.SchemaVersion != SnapshotV2Document.CurrentSchemaVersion)
         {
             return DiagnosticReportModelCreationResult.Failure(
                 DiagnosticReportModelCreationStatus.UnsupportedSnapshot,
@@ -341,7 +341,7 @@ public static class DiagnosticReportModelFactory
         // SavedAt, not the stored evaluation time, fills the first timestamp slot and the last
         // one. The stored evaluation time is passed separately.
         var metadata = new DiagnosticReportMetadata(
-            2,
+            DiagnosticReportModelConstants.ReportSchemaVersion,
             ReportSourceKind.SnapshotV2,
             ReportProfile.HistoricalAssessmentReport,
             savedAt,
@@ -350,7 +350,7 @@ public static class DiagnosticReportModelFactory
             assessmentEvaluatedAt,
             document.AssessmentModelVersion,
             document.AppVersion,
-            2,
+            SnapshotV2Document.CurrentSchemaVersion,
             document.Id,
             savedAt);
 
@@ -448,7 +448,7 @@ public static class DiagnosticReportModelFactory
         }
 
         var reportMetadata = new DiagnosticReportMetadata(
-            2,
+            DiagnosticReportModelConstants.ReportSchemaVersion,
             ReportSourceKind.LegacySnapshotV1,
             ReportProfile.LegacyHistoricalReport,
             diagnosedAt,

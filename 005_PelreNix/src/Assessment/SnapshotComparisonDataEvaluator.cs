@@ -171,7 +171,7 @@ internal static class SnapshotComparisonDataValidator
 
         // Unlike Evaluate, an out-of-range percentage here is a validation failure with its own
         // code, while a null value passes.
-        if (data.SmartPercentageUsed is < 0 or > 255)
+        if (data.SmartPercentageUsed is < 0 or > SnapshotComparisonValueRules.MaxPercentageUsed)
         {
             errorCode = "InvalidSmartPercentageUsed";
             return false;
@@ -232,7 +232,7 @@ internal static class SnapshotComparisonDataValidator
 internal static class SnapshotComparisonValueRules
 {
     /// <summary>
-    /// Shared upper bound for percentage used; the validator's literal 255 check matches it.
+    /// Shared upper bound for percentage used; the validator's range check uses it too.
     /// </summary>
     public const int MaxPercentageUsed = 255;
 

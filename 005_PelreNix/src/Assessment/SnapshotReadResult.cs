@@ -99,7 +99,7 @@ public sealed class SnapshotReadResult
 
         // Each violation throws ArgumentException naming document instead of returning a failure
         // result, so a bad document is treated as a caller error.
-        if (document.SchemaVersion != 2)
+        if (document.SchemaVersion != SnapshotV2Document.CurrentSchemaVersion)
         {
             throw new ArgumentException(
                 "V2 document must have SchemaVersion 2.", nameof(document));

@@ -76,7 +76,7 @@ public static class SnapshotV2Factory
         // snapshot, not from the context.
         var document = new SnapshotV2Document
         {
-            SchemaVersion = 2,
+            SchemaVersion = SnapshotV2Document.CurrentSchemaVersion,
             Id = context.SnapshotId,
             Label = context.Label,
             SavedAt = context.CreatedAt.ToString("O"),

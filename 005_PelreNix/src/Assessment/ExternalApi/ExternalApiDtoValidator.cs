@@ -38,7 +38,7 @@ public static class ExternalApiDtoValidator
 
         // Only version 1 passes, and it gets its own error code, separate from the general
         // failure.
-        if (dto.ApiSchemaVersion != 1)
+        if (dto.ApiSchemaVersion != ExternalApiSchemaVersion.Current)
             throw new ExternalApiSchemaValidationException("ExternalApiUnsupportedVersion");
 
         if (string.IsNullOrWhiteSpace(dto.SourceKind)
@@ -104,7 +104,7 @@ public static class ExternalApiDtoValidator
             case "HistoricalAssessmentReport":
                 if (string.IsNullOrWhiteSpace(m.AppVersion)
                     || !m.AssessmentModelVersion.HasValue
-                    || m.SnapshotSchemaVersion != 2
+                    || m.SnapshotSchemaVersion != SnapshotV2Document.CurrentSchemaVersion
                     || string.IsNullOrWhiteSpace(m.SnapshotId)
                     || string.IsNullOrWhiteSpace(m.SourceSavedAt))
                 {

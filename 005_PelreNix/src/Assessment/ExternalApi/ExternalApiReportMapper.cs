@@ -47,7 +47,7 @@ public static partial class ExternalApiReportMapper
         // the comparison key should be omitted.
         return new ExternalApiReportDto
         {
-            ApiSchemaVersion = 1,
+            ApiSchemaVersion = ExternalApiSchemaVersion.Current,
             SourceKind = ExternalApiEnumMapper.MapSourceKind(model.SourceKind),
             ReportProfile = ExternalApiEnumMapper.MapReportProfile(model.ReportProfile),
             ReportId = reportId,
