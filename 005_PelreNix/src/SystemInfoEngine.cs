@@ -69,9 +69,9 @@ namespace PelreNix
         /// </summary>
         const uint IOCTL_ATA_PASS_THROUGH = 0x0004D02C;
         /// <summary>
-        /// SendAtaSmartCommand and SendSmartReceiveDriveData write the command, signature and
-        /// feature values as literal bytes, so changing these constants does not change what those
-        /// methods send; only SMART_READ_DATA is passed in as an argument.
+        /// SendAtaSmartCommand and SendSmartReceiveDriveData write these command, signature and
+        /// feature values into the registers they send; SendAtaSmartCommand receives
+        /// SMART_READ_DATA as an argument, while SendSmartReceiveDriveData writes it directly.
         /// </summary>
         const byte ATA_CMD_SMART = 0xB0;
         const byte SMART_READ_DATA = 0xD0;
@@ -1832,7 +1832,7 @@ namespace PelreNix
                     // protocol block from offset 8 whose data offset of 40 is relative to that
                     // block, so the log page starts at byte 48.
                     var query = new byte[4144];
-                    BitConverter.GetBytes((uint)StorageAdapterProtocolSpecificProperty).CopyTo(query, 0); // PropertyId=49
+                    BitConverter.GetBytes(StorageAdapterProtocolSpecificProperty).CopyTo(query, 0); // PropertyId=49
                     BitConverter.GetBytes(3u).CopyTo(query, 8);   // ProtocolType=3 (NVMe)
                     BitConverter.GetBytes(NVMeDataTypeLogPage).CopyTo(query, 12);    // DataType=2 Log Page
                     BitConverter.GetBytes(NVMeLogPageSmartHealth).CopyTo(query, 16); // ProtocolDataRequestValue=LogPageId
@@ -2037,10 +2037,10 @@ namespace PelreNix
             buf[taskOff] = smartCmd;       // Features (SMARTサブコマンド)
             buf[taskOff + 1] = 0x01;       // SectorCount
             buf[taskOff + 2] = 0x00;       // SectorNumber
-            buf[taskOff + 3] = 0x4F;       // CylinderLow (SMART signature)
-            buf[taskOff + 4] = 0xC2;       // CylinderHigh (SMART signature)
+            buf[taskOff + 3] = ATA_SMART_LBA_MID;  // CylinderLow (SMART signature)
+            buf[taskOff + 4] = ATA_SMART_LBA_HIGH; // CylinderHigh (SMART signature)
             buf[taskOff + 5] = 0xA0;       // DriveHead
-            buf[taskOff + 6] = 0xB0;       // Command (SMART)
+            buf[taskOff + 6] = ATA_CMD_SMART;      // Command (SMART)
 
             IntPtr pBuf = Marshal.AllocHGlobal(totalSize);
             try
@@ -2070,13 +2070,13 @@ namespace PelreNix
                 // The input block holds the 512-byte buffer size, then the IDE register block from
                 // offset 4, then the drive number at offset 12.
                 BitConverter.GetBytes((uint)512).CopyTo(inBuf, 0);  // cBufferSize
-                inBuf[4] = 0xD0;   // bFeaturesReg
+                inBuf[4] = SMART_READ_DATA;      // bFeaturesReg
                 inBuf[5] = 0x01;   // bSectorCountReg
                 inBuf[6] = 0x01;   // bSectorNumberReg
-                inBuf[7] = 0x4F;   // bCylLowReg
-                inBuf[8] = 0xC2;   // bCylHighReg
+                inBuf[7] = ATA_SMART_LBA_MID;    // bCylLowReg
+                inBuf[8] = ATA_SMART_LBA_HIGH;   // bCylHighReg
                 inBuf[9] = target;   // bDriveHeadReg: 0xA0=マスター, 0xB0=スレーブ
-                inBuf[10] = 0xB0;   // bCommandReg (SMART)
+                inBuf[10] = ATA_CMD_SMART;       // bCommandReg (SMART)
                 inBuf[12] = (byte)(target == 0xA0 ? 0 : 1);
 
                 IntPtr pIn = Marshal.AllocHGlobal(36);
