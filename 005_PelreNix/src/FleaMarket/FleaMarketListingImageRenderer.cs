@@ -99,9 +99,9 @@ internal static class FleaMarketListingImageRenderer
       // #0D1117 is the RGB 13,17,23 that the engine treats as background; changing one without the
       // other makes every pixel check fail.
       var root = new Grid { Width = Size, Height = Size, Background = Brush("#0D1117") };
-      // Vertically centred, so spare height is split between top and bottom; the 1100 width equals
-      // the engine's ContentWidth used for measuring.
-      var content = new StackPanel { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Stretch, Margin = new Thickness(50, 40, 50, 40), Width = 1100 };
+      // Vertically centred, so spare height is split between top and bottom; the width is the
+      // engine's ContentWidth used for measuring.
+      var content = new StackPanel { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Stretch, Margin = new Thickness(FleaMarketListingLayoutEngine.MarginHorizontal, FleaMarketListingLayoutEngine.MarginTop, FleaMarketListingLayoutEngine.MarginHorizontal, 40), Width = FleaMarketListingLayoutEngine.ContentWidth };
 
       // SingleCombined falls to the default arm and shares the SpecOverview title.
       var pageTitle = page switch
@@ -327,7 +327,7 @@ internal static class FleaMarketListingImageRenderer
          BorderThickness = new Thickness(1),
          CornerRadius = new CornerRadius(10),
          Padding = new Thickness(options.CardPaddingHorizontal, options.CardPaddingVertical, options.CardPaddingHorizontal, options.CardPaddingVertical),
-         Width = 1100,
+         Width = FleaMarketListingLayoutEngine.ContentWidth,
          Child = inner
       };
    }

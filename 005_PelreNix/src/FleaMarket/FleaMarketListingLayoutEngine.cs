@@ -28,8 +28,8 @@ internal sealed class FleaMarketListingLayoutEngine
    /// </summary>
    public const double MinBottomClearance = 50;
    /// <summary>
-   /// Width at which the content panel is measured; equal to the 1100 the renderer gives the panel
-   /// and its cards.
+   /// Width at which the content panel is measured; the renderer gives the panel and its cards
+   /// this same width.
    /// </summary>
    public const double ContentWidth = 1100;
 
