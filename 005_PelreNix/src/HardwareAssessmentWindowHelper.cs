@@ -184,15 +184,15 @@ public static class HardwareAssessmentWindowHelper
             targets.StatusBadgeLabel.Text = "—";
             // The border matches the PartiallyUnverified border in ApplyStatusBadge, while the
             // fill and text use that method's default colours.
-            targets.StatusBadge.Background = HardwareAssessmentUiPresenterBrush("#111820");
-            targets.StatusBadge.BorderBrush = HardwareAssessmentUiPresenterBrush("#2A4A6A");
-            targets.StatusBadgeLabel.Foreground = HardwareAssessmentUiPresenterBrush("#8AA0B0");
+            targets.StatusBadge.Background = Brush("#111820");
+            targets.StatusBadge.BorderBrush = Brush("#2A4A6A");
+            targets.StatusBadgeLabel.Foreground = Brush("#8AA0B0");
         }
 
         if (targets.CategoryStatusLine != null)
         {
             targets.CategoryStatusLine.Text = "● —";
-            targets.CategoryStatusLine.Foreground = HardwareAssessmentUiPresenterBrush("#8AA0B0");
+            targets.CategoryStatusLine.Foreground = Brush("#8AA0B0");
         }
 
         SetSummaryText(targets.StatusSummary, null);
@@ -244,15 +244,15 @@ public static class HardwareAssessmentWindowHelper
         {
             // These are the ReviewRecommended colours from ApplyStatusBadge, and the else branch
             // uses its Good colours, so both renderings look alike.
-            targets.StatusBadge.Background = HardwareAssessmentUiPresenterBrush("#2A1A08");
-            targets.StatusBadge.BorderBrush = HardwareAssessmentUiPresenterBrush("#8A5A10");
-            targets.StatusBadgeLabel.Foreground = HardwareAssessmentUiPresenterBrush("#EF9F27");
+            targets.StatusBadge.Background = Brush("#2A1A08");
+            targets.StatusBadge.BorderBrush = Brush("#8A5A10");
+            targets.StatusBadgeLabel.Foreground = Brush("#EF9F27");
         }
         else
         {
-            targets.StatusBadge.Background = HardwareAssessmentUiPresenterBrush("#0A2A1A");
-            targets.StatusBadge.BorderBrush = HardwareAssessmentUiPresenterBrush("#0F6E56");
-            targets.StatusBadgeLabel.Foreground = HardwareAssessmentUiPresenterBrush("#5DCAA5");
+            targets.StatusBadge.Background = Brush("#0A2A1A");
+            targets.StatusBadge.BorderBrush = Brush("#0F6E56");
+            targets.StatusBadgeLabel.Foreground = Brush("#5DCAA5");
         }
 
         if (targets.CategoryStatusLine != null)
@@ -261,8 +261,8 @@ public static class HardwareAssessmentWindowHelper
                 ? "● 確認推奨"
                 : "● 良好";
             targets.CategoryStatusLine.Foreground = warn
-                ? HardwareAssessmentUiPresenterBrush("#EF9F27")
-                : HardwareAssessmentUiPresenterBrush("#5DCAA5");
+                ? Brush("#EF9F27")
+                : Brush("#5DCAA5");
         }
 
         // The older check has no summary or counts, so both lines are collapsed and cleared.
@@ -344,6 +344,6 @@ public static class HardwareAssessmentWindowHelper
     /// <summary>
     /// Same parsing as the presenter's private Brush: a new brush per call from a hex string.
     /// </summary>
-    private static System.Windows.Media.SolidColorBrush HardwareAssessmentUiPresenterBrush(string hex) =>
+    private static System.Windows.Media.SolidColorBrush Brush(string hex) =>
         new((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(hex));
 }
