@@ -36,11 +36,11 @@ public static class AssessmentScanUiHelper
     public static ScanCategoryStatus ComputeCategoryStatus(ScanAssessmentContext context, SystemInfo info, RulePackEvaluation eval, DiagnosticProfile profile)
     {
         ScanCategoryStatus legacy = DiagnosticStatusHelper.Compute(info, eval, profile);
-        if (!HardwareAssessmentUiPresenter.TryGetLiveResult(context, out var v3Result) || v3Result == null || !HardwareAssessmentUiPresenter.IsV2UiEnabled)
+        if (!HardwareAssessmentUiPresenter.TryGetLiveResult(context, out var liveResult) || liveResult == null || !HardwareAssessmentUiPresenter.IsV2UiEnabled)
             return legacy;
 
-        bool hardwareWarn = v3Result.ConfirmationReasons.Count > 0;
-        bool storageWarn = Enumerable.Any(v3Result.ConfirmationReasons, i => i.Category == AssessmentItemCategory.Storage);
+        bool hardwareWarn = liveResult.ConfirmationReasons.Count > 0;
+        bool storageWarn = Enumerable.Any(liveResult.ConfirmationReasons, i => i.Category == AssessmentItemCategory.Storage);
         return new ScanCategoryStatus
         {
             HardwareWarn = hardwareWarn,
@@ -63,15 +63,15 @@ public static class AssessmentScanUiHelper
     public static (int confirmationCount, int unconfirmedCount, int informationalCount, bool hasData)
         GetScanBadgeCounts(ScanAssessmentContext context, RulePackEvaluation eval, SystemInfo? info = null)
     {
-        if (UsesV2ScanUi(context) && HardwareAssessmentUiPresenter.TryGetLiveResult(context, out var v3Result) && v3Result != null)
+        if (UsesV2ScanUi(context) && HardwareAssessmentUiPresenter.TryGetLiveResult(context, out var liveResult) && liveResult != null)
         {
             var supplemental = info != null
                 ? LicenseAssessmentPresenter.CollectSupplementalItems(info, eval)
                 : ((IReadOnlyList<HardwareAssessmentItem>)Array.Empty<HardwareAssessmentItem>(),
                    (IReadOnlyList<HardwareAssessmentItem>)Array.Empty<HardwareAssessmentItem>());
-            int cc = v3Result.ConfirmationReasons.Count + supplemental.Item1.Count;
-            int uc = v3Result.UnconfirmedItems.Count;
-            int ic = AssessmentItemPresentationPolicy.FilterLiveUiInformationalItems(v3Result.InformationalItems, info).Count + supplemental.Item2.Count;
+            int cc = liveResult.ConfirmationReasons.Count + supplemental.Item1.Count;
+            int uc = liveResult.UnconfirmedItems.Count;
+            int ic = AssessmentItemPresentationPolicy.FilterLiveUiInformationalItems(liveResult.InformationalItems, info).Count + supplemental.Item2.Count;
             if (cc == 0 && uc == 0 && ic == 0)
                 return (0, 0, 0, false);
             return (cc, uc, ic, true);
@@ -94,7 +94,7 @@ public static class AssessmentScanUiHelper
     public static List<string> BuildWarnMessages(ScanAssessmentContext context, ScanCategoryStatus status,
         RulePackEvaluation eval, SystemInfo info)
     {
-        if (!UsesV2ScanUi(context) || !HardwareAssessmentUiPresenter.TryGetLiveResult(context, out var v3Result) || v3Result == null)
+        if (!UsesV2ScanUi(context) || !HardwareAssessmentUiPresenter.TryGetLiveResult(context, out var liveResult) || liveResult == null)
             return DiagnosticStatusHelper.BuildWarnMessages(status, eval, info);
 
         var msgs = new List<string>();
@@ -102,7 +102,7 @@ public static class AssessmentScanUiHelper
 
         // Sorting by DisplayOrder and then by an ordinal Code comparison keeps the message order
         // stable from one run to the next.
-        foreach (var item in v3Result.ConfirmationReasons.OrderBy(i => i.DisplayOrder).ThenBy(i => i.Code, StringComparer.Ordinal))
+        foreach (var item in liveResult.ConfirmationReasons.OrderBy(i => i.DisplayOrder).ThenBy(i => i.Code, StringComparer.Ordinal))
         {
             string line = ToConfirmationBodyLine(item);
             if (seen.Add(line)) msgs.Add(line);
