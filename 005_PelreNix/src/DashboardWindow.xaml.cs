@@ -181,28 +181,28 @@ namespace PelreNix
             // && binds tighter than ||, so this reads (eval present and some Network result has a
             // flag action) or the snapshot's own NetworkWarn. Example: eval null, NetworkWarn true
             // gives true.
-            bool netWarnV3 = _eval != null && _eval.Results.Any(r =>
+            bool showNetWarn = _eval != null && _eval.Results.Any(r =>
                 r.Category == "Network" && r.Actions.Any(a => a.Type == "flag")) || netWarn;
 
             if (NetWarnBadge != null)
             {
                 // Collapsing on false clears any earlier warning. The message is only filled when
                 // the badge is shown, so it may repeat text from a previous call.
-                NetWarnBadge.Visibility = netWarnV3 ? Visibility.Visible : Visibility.Collapsed;
-                if (netWarnV3 && TxtNetWarnMsg != null)
+                NetWarnBadge.Visibility = showNetWarn ? Visibility.Visible : Visibility.Collapsed;
+                if (showNetWarn && TxtNetWarnMsg != null)
                     TxtNetWarnMsg.Text = _info.NetworkWarnReason;
             }
 
             // Also true when DefenderStatus is anything other than the exact text "有効", for
             // example an empty string. The first term needs eval to be present.
-            bool secWarnV3 = _eval != null && DiagnosticStatusHelper.HasFlag(_eval, "Security", "Startup")
-                             || startupWarn || certWarn || _info.DefenderStatus != "有効";
+            bool showSecWarn = _eval != null && DiagnosticStatusHelper.HasFlag(_eval, "Security", "Startup")
+                               || startupWarn || certWarn || _info.DefenderStatus != "有効";
             // Supplies the Windows and Storage warnings, which are decided by the helper rather
             // than here.
             var categoryStatus = AssessmentScanUiHelper.ComputeCategoryStatus(
                 _assessmentContext, _info, _eval, _profile);
-            SetHeaderBadge(SecHeaderBadge, TxtSecHeaderBadge, secWarnV3, "基本保護を確認済み");
-            SetHeaderBadge(NetHeaderBadge, TxtNetHeaderBadge, netWarnV3, "基本設定を確認済み");
+            SetHeaderBadge(SecHeaderBadge, TxtSecHeaderBadge, showSecWarn, "基本保護を確認済み");
+            SetHeaderBadge(NetHeaderBadge, TxtNetHeaderBadge, showNetWarn, "基本設定を確認済み");
             SetHeaderBadge(WinHeaderBadge, TxtWinHeaderBadge, categoryStatus.WindowsWarn, "基本状態を確認済み");
             SetHeaderBadge(SsdHeaderBadge, TxtSsdHeaderBadge, categoryStatus.StorageWarn, "SMART重大警告なし");
 
