@@ -120,9 +120,9 @@ public static class HardwareAssessmentInputFactory
 
     internal static SsdHardwareSignals MapSsdSignals(SystemInfo info)
     {
-        // Only Item3 of the returned tuple is read. "warm" and "smart_warn" each set one flag, and
-        // any other value leaves both false.
-        var ssdTempWarm = SsdHealthHelper.AssessSsdTemperature(info);
+        // Only the tempPhase of the returned tuple is read. "warm" and "smart_warn" each set one
+        // flag, and any other value leaves both false.
+        var ssdTemperature = SsdHealthHelper.AssessSsdTemperature(info);
 
         bool powerCycleSuspicion;
         // An exception in the power-cycle check is treated as no suspicion, so one bad counter
@@ -140,8 +140,8 @@ public static class HardwareAssessmentInputFactory
         // health tier becomes "unknown".
         return new SsdHardwareSignals
         {
-            TemperatureWarm = ssdTempWarm.Item3 == "warm",
-            SmartTemperatureWarning = ssdTempWarm.Item3 == "smart_warn",
+            TemperatureWarm = ssdTemperature.tempPhase == "warm",
+            SmartTemperatureWarning = ssdTemperature.tempPhase == "smart_warn",
             HealthTier = info.SsdHealthTier ?? "unknown",
             SmartStatus = info.SmartStatus,
             PowerCycleSuspicion = powerCycleSuspicion,
