@@ -2303,13 +2303,13 @@ namespace PelreNix
 
                     // MemoryType: SMBIOSType値と形状から DDR4/LPDDR/DDR3 を判定
                     string? smbiosType = o["SMBIOSMemoryType"]?.ToString();
-                    uint.TryParse(o["FormFactor"]?.ToString(), out uint ff2v);
+                    uint.TryParse(o["FormFactor"]?.ToString(), out uint formFactorCode);
                     uint.TryParse(o["ConfiguredVoltage"]?.ToString(), out uint volt);
                     uint.TryParse(o["MinVoltage"]?.ToString(), out uint minVolt);
                     // Millivolts: the configured voltage, else the minimum voltage; 1200 becomes
                     // "1.20V", and 0 leaves Voltage at its default.
-                    uint voltMv_ = volt > 0 ? volt : minVolt;
-                    bool isRowOfChips = ff2v == 12;
+                    uint voltMv = volt > 0 ? volt : minVolt;
+                    bool isRowOfChips = formFactorCode == 12;
 
                     // SMBIOS type codes map directly to names; any other code, including 0 or
                     // null, goes to InferDdrTypeEx using speed, form factor and voltage.
@@ -2327,7 +2327,7 @@ namespace PelreNix
                         "30" => "LPDDR4",
                         "34" => "DDR5",
                         "35" => "LPDDR5",
-                        _ => InferDdrTypeEx(activeSpd, isRowOfChips, voltMv_)
+                        _ => InferDdrTypeEx(activeSpd, isRowOfChips, voltMv)
                     };
 
                     // FormFactor: ドライバが "Unknown" を返す場合のフォールバック
@@ -2349,8 +2349,8 @@ namespace PelreNix
                         slot.FormFactor = "オンボード（確認中）";
 
                     // 電圧
-                    if (voltMv_ > 0)
-                        slot.Voltage = $"{voltMv_ / 1000.0:F2}V";
+                    if (voltMv > 0)
+                        slot.Voltage = $"{voltMv / 1000.0:F2}V";
                     slots.Add(slot);
                 }
 
