@@ -1093,7 +1093,7 @@ public partial class HardwareDetailWindow : Window
         // Same badge logic as the drive panel, but the warnings come from the memory validator
         // launcher's own checks.
         if (_info == null) return;
-        var prp = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#7C5CBF")!);
+        var purple = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#7C5CBF")!);
         var warnings = new System.Collections.Generic.List<string>(
             HGMemoryValidatorLauncher.GetLaunchWarnings(_info));
 
@@ -1102,7 +1102,7 @@ public partial class HardwareDetailWindow : Window
             MemValidatorBadge.Visibility = Visibility.Visible;
             MemValidatorWarnPanel.Visibility = Visibility.Visible;
             TxtMemValidatorNote.Text = "このメモリに確認推奨の項目があります。詳細検証ツールで調査することをお勧めします。";
-            TxtMemValidatorNote.Foreground = prp;
+            TxtMemValidatorNote.Foreground = purple;
             TxtMemValidatorWarn.Text = string.Join("\n", warnings);
         }
     }
