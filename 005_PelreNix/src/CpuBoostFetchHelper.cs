@@ -59,8 +59,6 @@ namespace PelreNix
             info.CpuMaxMemoryOnlineChecked = true;
             try
             {
-                var hadBase = hadOfflineBase;
-                var hadMaxMemory = hadVerifiedMaxMemory;
                 var result = await CpuBoostResolver.ResolveHybridAsync(info.CpuName, true);
                 if (!result.Found)
                     return;
@@ -68,8 +66,8 @@ namespace PelreNix
                 // Applies the result only when the clock came from an online source or a base
                 // clock or memory limit is newly available; otherwise info is left unchanged.
                 var upgradedClock = !result.IsOffline;
-                var addedBase = result.BaseClockMhz > 0 && !hadBase;
-                var addedMaxMemory = result.MaxMemoryGb > 0 && !hadMaxMemory;
+                var addedBase = result.BaseClockMhz > 0 && !hadOfflineBase;
+                var addedMaxMemory = result.MaxMemoryGb > 0 && !hadVerifiedMaxMemory;
                 if (!upgradedClock && !addedBase && !addedMaxMemory)
                     return;
 
