@@ -28,7 +28,6 @@ internal static class CpuClockDisplayHelper
 			return $"{ghz:F2} GHz（参考・公称）";
 		}
 
-		CpuBoostResolver.IsVerifiedBoost(info.CpuBoostClockHint);
 		return info.CpuBoostClockHint!;
 	}
 
