@@ -109,7 +109,7 @@ public sealed class SnapshotComparisonSelector
         {
             // reachedIdentityMatch becomes true once the identity matched. It stays true even when
             // the candidate is then rejected for missing comparison data.
-            SnapshotCandidateEvaluation evaluation = EvaluateCandidate(request, candidate, out bool reachedIdentityMatch);
+            SnapshotCandidateEvaluation evaluation = EvaluateCandidate(request, candidate, out bool reachedIdentityMatch, out SnapshotV2Document? candidateDocument);
             evaluations.Add(evaluation);
 
             if (reachedIdentityMatch)
@@ -124,18 +124,14 @@ public sealed class SnapshotComparisonSelector
 
             // The selectedDocument null check keeps the first valid candidate in order. Later
             // valid candidates are still evaluated and listed but never replace it. The document
-            // is taken from the candidate's preloaded read result, or read again when there is none.
+            // is the one the evaluation used: the preloaded read result, or the file read then.
             if (selectedDocument is null
-                && evaluation.RejectionReason == SnapshotCandidateRejectionReason.ValidCandidate)
+                && evaluation.RejectionReason == SnapshotCandidateRejectionReason.ValidCandidate
+                && candidateDocument is not null)
             {
-                SnapshotV2Document? candidateDocument = candidate.ReadResult?.V2Document
-                    ?? _readService.Read(candidate.SourcePath).V2Document;
-                if (candidateDocument is not null)
-                {
-                    selectedDocument = candidateDocument;
-                    selectedPath = candidate.SourcePath;
-                    selectedFields = evaluation.AvailableComparableFields;
-                }
+                selectedDocument = candidateDocument;
+                selectedPath = candidate.SourcePath;
+                selectedFields = evaluation.AvailableComparableFields;
             }
         }
 
@@ -222,14 +218,17 @@ public sealed class SnapshotComparisonSelector
     /// Turns one candidate into an evaluation by running fixed checks in order, and the first
     /// failing check gives the rejection reason. The self check comes first, so the current
     /// snapshot is never read or matched against itself. Read failures follow, then identity
-    /// presence, identity match and finally comparison data.
+    /// presence, identity match and finally comparison data. readDocument hands out the document
+    /// that was read, so the caller does not read the file again.
     /// </summary>
     private SnapshotCandidateEvaluation EvaluateCandidate(
         SnapshotComparisonRequest request,
         SnapshotComparisonCandidateOrdering.OrderedCandidate candidate,
-        out bool reachedIdentityMatch)
+        out bool reachedIdentityMatch,
+        out SnapshotV2Document? readDocument)
     {
         reachedIdentityMatch = false;
+        readDocument = null;
 
         if (IsCurrentSnapshot(request, candidate))
         {
@@ -240,6 +239,7 @@ public sealed class SnapshotComparisonSelector
         // Uses the read result prepared during ordering when there is one, and otherwise reads the
         // file now.
         SnapshotReadResult readResult = candidate.ReadResult ?? _readService.Read(candidate.SourcePath);
+        readDocument = readResult.V2Document;
 
         if (readResult.Status == SnapshotReadStatus.NotFound)
         {
