@@ -201,7 +201,7 @@ public static class ExternalApiPrivacyValidator
         if (!IPv4Pattern.IsMatch(text))
             return false;
 
-        if (SemVerLikePattern.IsMatch(text))
+        if (SemVerLikePattern.IsMatch(text) && !PrivateIPv4Pattern.IsMatch(text))
             return false;
 
         return true;
@@ -209,9 +209,17 @@ public static class ExternalApiPrivacyValidator
 
     /// <summary>
     /// Anchored to the whole string, so it exempts only values that are entirely four dotted digit
-    /// groups.
+    /// groups, and none of those in a private, loopback or link-local range.
     /// </summary>
     private static readonly Regex SemVerLikePattern = new(
         @"^\d+\.\d+\.\d+\.\d+$",
+        RegexOptions.CultureInvariant);
+
+    /// <summary>
+    /// The first groups of a private, loopback or link-local IPv4 address, which a lone address
+    /// such as a DNS server's keeps forbidden.
+    /// </summary>
+    private static readonly Regex PrivateIPv4Pattern = new(
+        @"^(?:10|127|192\.168|169\.254|172\.(?:1[6-9]|2\d|3[01]))\.",
         RegexOptions.CultureInvariant);
 }
