@@ -800,7 +800,11 @@ namespace HG_Drive_Validator
             var fileStreams = new Dictionary<string, FileStream>();
             try
             {
-                byte[] readBuf = new byte[chunkSize];
+                // The probes are read back uncached, so they come from the drive and not from the
+                // system cache; such reads need a sector-aligned buffer, taken from a pinned array.
+                byte[] readArray = GC.AllocateArray<byte>(chunkSize + blockAlign, pinned: true);
+                long readAddress = Marshal.UnsafeAddrOfPinnedArrayElement(readArray, 0).ToInt64();
+                Memory<byte> readBuf = readArray.AsMemory((int)((blockAlign - readAddress % blockAlign) % blockAlign), chunkSize);
 
                 for (int v = 0; v < verifyOrder.Length; v++)
                 {
@@ -810,7 +814,7 @@ namespace HG_Drive_Validator
                     if (!fileStreams.TryGetValue(probe.filePath, out var fs))
                     {
                         fs = new FileStream(probe.filePath, FileMode.Open, FileAccess.Read, FileShare.None,
-                            chunkSize, FileOptions.Asynchronous);
+                            0, (FileOptions)FILE_FLAG_NO_BUFFERING | FileOptions.Asynchronous);
                         fileStreams[probe.filePath] = fs;
                     }
 
@@ -1506,7 +1510,7 @@ namespace HG_Drive_Validator
         private static async Task<bool> VerifySpotProbeAsync(
             FileStream fs,
             (int cellIndex, long offset, byte[] hash, double writeMs) probe,
-            byte[] readBuf,
+            Memory<byte> readBuf,
             CancellationToken ct)
         {
             // One retry after a 50 ms pause absorbs a transient read glitch; a probe fails only if
@@ -1517,12 +1521,12 @@ namespace HG_Drive_Validator
             {
                 ct.ThrowIfCancellationRequested();
                 fs.Position = probe.offset;
-                int bytesRead = await fs.ReadAsync(readBuf.AsMemory(0, SPOT_BLOCK_BYTES), ct);
+                int bytesRead = await fs.ReadAsync(readBuf[..SPOT_BLOCK_BYTES], ct);
 
                 // A short read is treated as a failure before hashing, since the buffer tail would
                 // then hold stale data from the previous probe.
                 if (bytesRead == SPOT_BLOCK_BYTES &&
-                    ComputeSha256(readBuf).AsSpan().SequenceEqual(probe.hash.AsSpan()))
+                    SHA256.HashData(readBuf.Span).AsSpan().SequenceEqual(probe.hash.AsSpan()))
                 {
                     return true;
                 }
